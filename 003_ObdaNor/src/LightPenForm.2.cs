@@ -364,28 +364,28 @@ namespace ObdaNor
             float MultiIndex = 0.3f;
 
             // Preview coordinates are the sensor coordinates divided by 8, truncated to int.
-            PreviewForm.srcp0 = new System.Drawing.Point((int)(srcX[0] / 8), (int)(srcY[0] / 8));
-            PreviewForm.srcp1 = new System.Drawing.Point((int)(srcX[1] / 8), (int)(srcY[1] / 8));
-            PreviewForm.srcp2 = new System.Drawing.Point((int)(srcX[2] / 8), (int)(srcY[2] / 8));
-            PreviewForm.srcp3 = new System.Drawing.Point((int)(srcX[3] / 8), (int)(srcY[3] / 8));
+            PreviewForm.SourcePoint0 = new System.Drawing.Point((int)(srcX[0] / 8), (int)(srcY[0] / 8));
+            PreviewForm.SourcePoint1 = new System.Drawing.Point((int)(srcX[1] / 8), (int)(srcY[1] / 8));
+            PreviewForm.SourcePoint2 = new System.Drawing.Point((int)(srcX[2] / 8), (int)(srcY[2] / 8));
+            PreviewForm.SourcePoint3 = new System.Drawing.Point((int)(srcX[3] / 8), (int)(srcY[3] / 8));
 
             int Xchk02, Xchk13, Ychk01, Ychk23;//201806016 get width&height of rectangle area
 
-            Xchk02 = Math.Abs((PreviewForm.srcp0.X) - (PreviewForm.srcp1.X));
-            Xchk13 = Math.Abs((PreviewForm.srcp2.X) - (PreviewForm.srcp3.X));
-            Ychk01 = Math.Abs((PreviewForm.srcp0.Y) - (PreviewForm.srcp2.Y));
-            Ychk23 = Math.Abs((PreviewForm.srcp1.Y) - (PreviewForm.srcp3.Y));
+            Xchk02 = Math.Abs((PreviewForm.SourcePoint0.X) - (PreviewForm.SourcePoint1.X));
+            Xchk13 = Math.Abs((PreviewForm.SourcePoint2.X) - (PreviewForm.SourcePoint3.X));
+            Ychk01 = Math.Abs((PreviewForm.SourcePoint0.Y) - (PreviewForm.SourcePoint2.Y));
+            Ychk23 = Math.Abs((PreviewForm.SourcePoint1.Y) - (PreviewForm.SourcePoint3.Y));
 
 
             // The four branches choose the sign of the 30% padding from how the corners are
             // oriented: top-bottom order and left-right order. The padded rectangle always grows
             // outward from the tracked area.
-            if (((PreviewForm.srcp0.Y) <= (PreviewForm.srcp2.Y)) && ((PreviewForm.srcp0.X) <= (PreviewForm.srcp3.X)))//[1]<[2]<[4]<[3]
+            if (((PreviewForm.SourcePoint0.Y) <= (PreviewForm.SourcePoint2.Y)) && ((PreviewForm.SourcePoint0.X) <= (PreviewForm.SourcePoint3.X)))//[1]<[2]<[4]<[3]
             {
-                PreviewForm.Rsrcp0 = new System.Drawing.Point((int)(srcX[0] / 8) - (int)(Xchk02 * MultiIndex), (int)(srcY[0] / 8) - (int)(Ychk01 * MultiIndex));
-                PreviewForm.Rsrcp1 = new System.Drawing.Point((int)(srcX[1] / 8) + (int)(Xchk02 * MultiIndex), (int)(srcY[1] / 8) - (int)(Ychk23 * MultiIndex));
-                PreviewForm.Rsrcp2 = new System.Drawing.Point((int)(srcX[2] / 8) - (int)(Xchk13 * MultiIndex), (int)(srcY[2] / 8) + (int)(Ychk01 * MultiIndex));
-                PreviewForm.Rsrcp3 = new System.Drawing.Point((int)(srcX[3] / 8) + (int)(Xchk13 * MultiIndex), (int)(srcY[3] / 8) + (int)(Ychk23 * MultiIndex));
+                PreviewForm.ReferenceSourcePoint0 = new System.Drawing.Point((int)(srcX[0] / 8) - (int)(Xchk02 * MultiIndex), (int)(srcY[0] / 8) - (int)(Ychk01 * MultiIndex));
+                PreviewForm.ReferenceSourcePoint1 = new System.Drawing.Point((int)(srcX[1] / 8) + (int)(Xchk02 * MultiIndex), (int)(srcY[1] / 8) - (int)(Ychk23 * MultiIndex));
+                PreviewForm.ReferenceSourcePoint2 = new System.Drawing.Point((int)(srcX[2] / 8) - (int)(Xchk13 * MultiIndex), (int)(srcY[2] / 8) + (int)(Ychk01 * MultiIndex));
+                PreviewForm.ReferenceSourcePoint3 = new System.Drawing.Point((int)(srcX[3] / 8) + (int)(Xchk13 * MultiIndex), (int)(srcY[3] / 8) + (int)(Ychk23 * MultiIndex));
                 // Chkpts1 holds the same padded corners at full sensor scale, in clockwise order
                 // 0,1,3,2 rather than the 0..3 corner order.
                 Chkpts1[0].X = (int)srcX[0] - (int)(Math.Abs((srcX[0]) - (srcX[1])) * MultiIndex);
@@ -397,12 +397,12 @@ namespace ObdaNor
                 Chkpts1[3].X = (int)srcX[2] - (int)(Math.Abs((srcX[2]) - (srcX[3])) * MultiIndex);
                 Chkpts1[3].Y = (int)srcY[2] + (int)(Math.Abs((srcY[0]) - (srcY[2])) * MultiIndex);
             }
-            else if (((PreviewForm.srcp0.Y) <= (PreviewForm.srcp2.Y)) && ((PreviewForm.srcp0.X) > (PreviewForm.srcp3.X)))//[1]<[2]<[3]<[4]
+            else if (((PreviewForm.SourcePoint0.Y) <= (PreviewForm.SourcePoint2.Y)) && ((PreviewForm.SourcePoint0.X) > (PreviewForm.SourcePoint3.X)))//[1]<[2]<[3]<[4]
             {
-                PreviewForm.Rsrcp0 = new System.Drawing.Point((int)(srcX[0] / 8) + (int)(Xchk02 * MultiIndex), (int)(srcY[0] / 8) - (int)(Ychk01 * MultiIndex));
-                PreviewForm.Rsrcp1 = new System.Drawing.Point((int)(srcX[1] / 8) - (int)(Xchk02 * MultiIndex), (int)(srcY[1] / 8) - (int)(Ychk23 * MultiIndex));
-                PreviewForm.Rsrcp2 = new System.Drawing.Point((int)(srcX[2] / 8) + (int)(Xchk13 * MultiIndex), (int)(srcY[2] / 8) + (int)(Ychk01 * MultiIndex));
-                PreviewForm.Rsrcp3 = new System.Drawing.Point((int)(srcX[3] / 8) - (int)(Xchk13 * MultiIndex), (int)(srcY[3] / 8) + (int)(Ychk23 * MultiIndex));
+                PreviewForm.ReferenceSourcePoint0 = new System.Drawing.Point((int)(srcX[0] / 8) + (int)(Xchk02 * MultiIndex), (int)(srcY[0] / 8) - (int)(Ychk01 * MultiIndex));
+                PreviewForm.ReferenceSourcePoint1 = new System.Drawing.Point((int)(srcX[1] / 8) - (int)(Xchk02 * MultiIndex), (int)(srcY[1] / 8) - (int)(Ychk23 * MultiIndex));
+                PreviewForm.ReferenceSourcePoint2 = new System.Drawing.Point((int)(srcX[2] / 8) + (int)(Xchk13 * MultiIndex), (int)(srcY[2] / 8) + (int)(Ychk01 * MultiIndex));
+                PreviewForm.ReferenceSourcePoint3 = new System.Drawing.Point((int)(srcX[3] / 8) - (int)(Xchk13 * MultiIndex), (int)(srcY[3] / 8) + (int)(Ychk23 * MultiIndex));
                 Chkpts1[0].X = (int)srcX[0] + (int)(Math.Abs((srcX[0]) - (srcX[1])) * MultiIndex);
                 Chkpts1[0].Y = (int)srcY[0] - (int)(Math.Abs((srcY[0]) - (srcY[2])) * MultiIndex);
                 Chkpts1[1].X = (int)srcX[1] - (int)(Math.Abs((srcX[0]) - (srcX[1])) * MultiIndex);
@@ -412,12 +412,12 @@ namespace ObdaNor
                 Chkpts1[3].X = (int)srcX[2] + (int)(Math.Abs((srcX[2]) - (srcX[3])) * MultiIndex);
                 Chkpts1[3].Y = (int)srcY[2] + (int)(Math.Abs((srcY[0]) - (srcY[2])) * MultiIndex);
             }
-            else if (((PreviewForm.srcp0.Y) > (PreviewForm.srcp2.Y)) && ((PreviewForm.srcp0.X) <= (PreviewForm.srcp3.X)))//[2]<[1]<[4]<[3]
+            else if (((PreviewForm.SourcePoint0.Y) > (PreviewForm.SourcePoint2.Y)) && ((PreviewForm.SourcePoint0.X) <= (PreviewForm.SourcePoint3.X)))//[2]<[1]<[4]<[3]
             {
-                PreviewForm.Rsrcp0 = new System.Drawing.Point((int)(srcX[0] / 8) - (int)(Xchk02 * MultiIndex), (int)(srcY[0] / 8) + (int)(Ychk01 * MultiIndex));
-                PreviewForm.Rsrcp1 = new System.Drawing.Point((int)(srcX[1] / 8) + (int)(Xchk02 * MultiIndex), (int)(srcY[1] / 8) + (int)(Ychk23 * MultiIndex));
-                PreviewForm.Rsrcp2 = new System.Drawing.Point((int)(srcX[2] / 8) - (int)(Xchk13 * MultiIndex), (int)(srcY[2] / 8) - (int)(Ychk01 * MultiIndex));
-                PreviewForm.Rsrcp3 = new System.Drawing.Point((int)(srcX[3] / 8) + (int)(Xchk13 * MultiIndex), (int)(srcY[3] / 8) - (int)(Ychk23 * MultiIndex));
+                PreviewForm.ReferenceSourcePoint0 = new System.Drawing.Point((int)(srcX[0] / 8) - (int)(Xchk02 * MultiIndex), (int)(srcY[0] / 8) + (int)(Ychk01 * MultiIndex));
+                PreviewForm.ReferenceSourcePoint1 = new System.Drawing.Point((int)(srcX[1] / 8) + (int)(Xchk02 * MultiIndex), (int)(srcY[1] / 8) + (int)(Ychk23 * MultiIndex));
+                PreviewForm.ReferenceSourcePoint2 = new System.Drawing.Point((int)(srcX[2] / 8) - (int)(Xchk13 * MultiIndex), (int)(srcY[2] / 8) - (int)(Ychk01 * MultiIndex));
+                PreviewForm.ReferenceSourcePoint3 = new System.Drawing.Point((int)(srcX[3] / 8) + (int)(Xchk13 * MultiIndex), (int)(srcY[3] / 8) - (int)(Ychk23 * MultiIndex));
                 Chkpts1[0].X = (int)srcX[0] - (int)(Math.Abs((srcX[0]) - (srcX[1])) * MultiIndex);
                 Chkpts1[0].Y = (int)srcY[0] + (int)(Math.Abs((srcY[0]) - (srcY[2])) * MultiIndex);
                 Chkpts1[1].X = (int)srcX[1] + (int)(Math.Abs((srcX[0]) - (srcX[1])) * MultiIndex);
@@ -427,12 +427,12 @@ namespace ObdaNor
                 Chkpts1[3].X = (int)srcX[2] - (int)(Math.Abs((srcX[2]) - (srcX[3])) * MultiIndex);
                 Chkpts1[3].Y = (int)srcY[2] - (int)(Math.Abs((srcY[0]) - (srcY[2])) * MultiIndex);
             }
-            else if (((PreviewForm.srcp0.Y) > (PreviewForm.srcp2.Y)) && ((PreviewForm.srcp0.X) > (PreviewForm.srcp3.X)))//[2]<[1]<[3]<[4]
+            else if (((PreviewForm.SourcePoint0.Y) > (PreviewForm.SourcePoint2.Y)) && ((PreviewForm.SourcePoint0.X) > (PreviewForm.SourcePoint3.X)))//[2]<[1]<[3]<[4]
             {
-                PreviewForm.Rsrcp0 = new System.Drawing.Point((int)(srcX[0] / 8) + (int)(Xchk02 * MultiIndex), (int)(srcY[0] / 8) + (int)(Ychk01 * MultiIndex));
-                PreviewForm.Rsrcp1 = new System.Drawing.Point((int)(srcX[1] / 8) - (int)(Xchk02 * MultiIndex), (int)(srcY[1] / 8) + (int)(Ychk23 * MultiIndex));
-                PreviewForm.Rsrcp2 = new System.Drawing.Point((int)(srcX[2] / 8) + (int)(Xchk13 * MultiIndex), (int)(srcY[2] / 8) - (int)(Ychk01 * MultiIndex));
-                PreviewForm.Rsrcp3 = new System.Drawing.Point((int)(srcX[3] / 8) - (int)(Xchk13 * MultiIndex), (int)(srcY[3] / 8) - (int)(Ychk23 * MultiIndex));
+                PreviewForm.ReferenceSourcePoint0 = new System.Drawing.Point((int)(srcX[0] / 8) + (int)(Xchk02 * MultiIndex), (int)(srcY[0] / 8) + (int)(Ychk01 * MultiIndex));
+                PreviewForm.ReferenceSourcePoint1 = new System.Drawing.Point((int)(srcX[1] / 8) - (int)(Xchk02 * MultiIndex), (int)(srcY[1] / 8) + (int)(Ychk23 * MultiIndex));
+                PreviewForm.ReferenceSourcePoint2 = new System.Drawing.Point((int)(srcX[2] / 8) + (int)(Xchk13 * MultiIndex), (int)(srcY[2] / 8) - (int)(Ychk01 * MultiIndex));
+                PreviewForm.ReferenceSourcePoint3 = new System.Drawing.Point((int)(srcX[3] / 8) - (int)(Xchk13 * MultiIndex), (int)(srcY[3] / 8) - (int)(Ychk23 * MultiIndex));
                 Chkpts1[0].X = (int)srcX[0] + (int)(Math.Abs((srcX[0]) - (srcX[1])) * MultiIndex);
                 Chkpts1[0].Y = (int)srcY[0] + (int)(Math.Abs((srcY[0]) - (srcY[2])) * MultiIndex);
                 Chkpts1[1].X = (int)srcX[1] - (int)(Math.Abs((srcX[0]) - (srcX[1])) * MultiIndex);
