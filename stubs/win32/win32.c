@@ -79,13 +79,20 @@ static void sleep_ms(int ms)
     nanosleep(&t, NULL);
 }
 
+/* A new frames file is a new session: the device starts again in normal mode, plugged in unless
+ * PEN_UNPLUGGED says otherwise. */
 static int is_unplugged(void)
 {
-    if (unplugged < 0) {
-        const char *setting = getenv("PEN_UNPLUGGED");
-        unplugged = setting && strcmp(setting, "1") == 0;
+    static char frames_path[1024];
+    const char *path = getenv("PEN_FRAMES"), *setting = getenv("PEN_UNPLUGGED");
+    if (unplugged < 0 || strncmp(frames_path, path ? path : "", sizeof frames_path - 1) != 0) {
+        snprintf(frames_path, sizeof frames_path, "%s", path ? path : "");
+        frames_offset = 0;
+        pen_count = 0;
+        mode = MODE_NORMAL;
+        unplugged = 0;
     }
-    return unplugged;
+    return unplugged || (setting && strcmp(setting, "1") == 0);
 }
 
 static int is_device(void *h)
@@ -302,7 +309,7 @@ BOOL HidD_FreePreparsedData(void *data)
 
 int HidP_GetCaps(void *data, uint16_t *caps)
 {
-    memset(caps, 0, 64 * sizeof *caps);
+    memset(caps, 0, 32 * sizeof *caps); /* HIDP_CAPS: 32 USHORTs */
     caps[2] = caps[3] = caps[4] = REPORT_LEN; /* input, output and feature report lengths */
     return 0x110000; /* HIDP_STATUS_SUCCESS */
 }
