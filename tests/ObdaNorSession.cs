@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using ObdaNor;
+using System.Resources;
 using Xunit;
 
 namespace Tests
@@ -43,19 +44,29 @@ namespace Tests
             ui.IsBackground = true;
             ui.Start();
             if (unplugged)
-                CloseMessageBox("USB Info.");
+                Assert.Equal(Text("Msg_Error"), MessageBoxText("USB Info."));
             Assert.True(WaitFor(() => run.GetValue(null) != null), "the form was not created");
             Form = (LightPenForm)run.GetValue(null);
         }
 
-        /// <summary>Closes the open box with this title, as its OK button would.</summary>
-        public static string CloseMessageBox(string title)
+        /// <summary>
+        /// The text of the open message box with this title; with close, the box is closed as its
+        /// OK button would.
+        /// </summary>
+        public static string MessageBoxText(string title, bool close = true)
         {
             Form box = null;
-            Assert.True(WaitFor(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == title)) != null), "no box titled " + title);
+            Assert.True(WaitFor(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.Text == title)) != null), "no box titled " + title);
             string text = (string)box.GetType().GetField("msgbox_text", Any).GetValue(box);
-            box.Invoke(new Action(() => { box.DialogResult = DialogResult.OK; box.Close(); }));
+            if (close)
+                box.Invoke(new Action(() => { box.DialogResult = DialogResult.OK; box.Close(); }));
             return text;
+        }
+
+        /// <summary>A text of the English language table.</summary>
+        public static string Text(string key)
+        {
+            return new ResourceManager("ObdaNor.Res.LangStr.en", typeof(LightPenForm).Assembly).GetString(key);
         }
 
         public void Feed(params string[] lines)

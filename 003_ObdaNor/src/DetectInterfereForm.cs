@@ -16,7 +16,7 @@ namespace ObdaNor
         {
             timer1 = new Timer();
             timer1.Tick += timer1_Tick;
-            Label_Warning = new Label { AutoSize = true };
+            Label_Warning = new Label { AutoSize = false, Size = new Size(180, 50) };
             Controls.Add(Label_Warning);
             ClientSize = new Size(200, 100);
             FormBorderStyle = FormBorderStyle.FixedToolWindow;

@@ -83,7 +83,6 @@ namespace ObdaNor
             CreateHandle();
             if (ListForHidDevice(CompareDevice, DeviceType_List.Text, Win32Api.GENERIC_READ | Win32Api.GENERIC_WRITE, Win32Api.FILE_SHARE_READ | Win32Api.FILE_SHARE_WRITE, true, true, 2))
             {
-                loadCalibrationData();
                 ModeSwitch(Win32Api.HIDMagicNumber.NormalMode);
                 StartHID();
             }
@@ -176,11 +175,13 @@ namespace ObdaNor
         }
 
         /// <summary>
-        /// Sends the command report that puts the device into a mode, with the current exposure.
-        /// False when the device does not take it.
+        /// Sends the command report that puts the device into a mode, with the current exposure,
+        /// opening the device first when it is not open. False when the device does not take it.
         /// </summary>
         private bool ModeSwitch(Win32Api.HIDMagicNumber mode)
         {
+            if (OpenHIDHandle == Win32Api.INVALID_HANDLE_VALUE)
+                ListForHidDevice(CompareDevice, DeviceType_List.Text, Win32Api.GENERIC_READ | Win32Api.GENERIC_WRITE, Win32Api.FILE_SHARE_READ | Win32Api.FILE_SHARE_WRITE, false, false, 2);
             byte[] report = new byte[Math.Max((int)OpenCapabilities.OutputReportByteLength, 3)];
             report[0] = CommandReportID;
             report[1] = (byte)mode;
@@ -190,13 +191,15 @@ namespace ObdaNor
         }
 
         /// <summary>
-        /// Starts (or resumes) tracking: reports from the reading thread go to ShowHIDData. Points go
-        /// to the drawing application instead of the mouse while its window is open.
+        /// Starts (or resumes) tracking with the calibration in the device's flash: reports from the
+        /// reading thread go to ShowHIDData. Points go to the drawing application instead of the
+        /// mouse while its window is open.
         /// </summary>
         private void StartHID()
         {
             if (OpenHIDHandle == Win32Api.INVALID_HANDLE_VALUE)
                 return;
+            loadCalibrationData();
             b_IsDeviceOn = detectFlag = true;
             MouseorPoint = Win32Api.FindWindow(null, "Dual Pen White Board") != IntPtr.Zero;
             ShowData = new HIDProcDelegate(ShowHIDData);
