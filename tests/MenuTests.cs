@@ -1,0 +1,168 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using ObdaNor;
+using Xunit;
+
+namespace Tests
+{
+    [Collection("ObdaNor")]
+    public class MenuTests
+    {
+        private static readonly string RunKey = @"Software\Microsoft\Windows\CurrentVersion\Run";
+
+        private static T Menu<T>(ObdaNorSession s, string field, Func<ToolStripMenuItem, T> read)
+        {
+            return (T)s.Form.Invoke(new Func<T>(() => read((ToolStripMenuItem)s.Get(field))));
+        }
+
+        private static bool MenuEnabled(ObdaNorSession s)
+        {
+            return (bool)s.Form.Invoke(new Func<bool>(() => ((ContextMenuStrip)s.Get("contextMenuStrip1")).Enabled));
+        }
+
+        /// <summary>Runs the test in a folder of its own, as the program's current folder.</summary>
+        private static void InFolder(Action<string> test)
+        {
+            string old = Directory.GetCurrentDirectory();
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "cwd-" + Guid.NewGuid().ToString("N"))).FullName;
+            Directory.SetCurrentDirectory(folder);
+            try { test(folder); }
+            finally
+            {
+                Directory.SetCurrentDirectory(old);
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void StartWithWindowsWritesAndRemovesTheRunValue()
+        {
+            Registry.CurrentUser.CreateSubKey(RunKey).DeleteValue("ObdaNor", false);
+            using (ObdaNorSession s = new ObdaNorSession())
+            {
+                InFolder(folder =>
+                {
+                    File.WriteAllText(Path.Combine(folder, "ObdaNor.exe"), "");
+                    s.Form.Invoke(new Action(() => ((ToolStripMenuItem)s.Get("StartUp")).PerformClick()));
+                    Assert.Equal(Application.ExecutablePath, Registry.CurrentUser.OpenSubKey(RunKey).GetValue("ObdaNor"));
+                    Assert.True(Menu(s, "StartUp", m => m.Checked));
+                    s.Form.Invoke(new Action(() => ((ToolStripMenuItem)s.Get("StartUp")).PerformClick()));
+                    Assert.Null(Registry.CurrentUser.OpenSubKey(RunKey).GetValue("ObdaNor"));
+                    Registry.CurrentUser.OpenSubKey(RunKey, true).SetValue("ObdaNor", "elsewhere");
+                    s.Form.BeginInvoke(new Action(() => ((ToolStripMenuItem)s.Get("StartUp")).PerformClick()));
+                    Assert.Equal("The entry already exists", ObdaNorSession.MessageBoxText(""));
+                    Assert.Equal("elsewhere", Registry.CurrentUser.OpenSubKey(RunKey).GetValue("ObdaNor"));
+                    File.Delete(Path.Combine(folder, "ObdaNor.exe"));
+                    s.Form.BeginInvoke(new Action(() => ((ToolStripMenuItem)s.Get("StartUp")).PerformClick()));
+                    Assert.Equal("Could Not found ObdaNor!", ObdaNorSession.MessageBoxText(""));
+                });
+            }
+            Registry.CurrentUser.OpenSubKey(RunKey, true).DeleteValue("ObdaNor", false);
+        }
+
+        [Fact]
+        public void LightPenIIIStartsFromTheCurrentFolder()
+        {
+            using (ObdaNorSession s = new ObdaNorSession())
+            {
+                InFolder(folder =>
+                {
+                    s.Form.BeginInvoke(new Action(() => s.Call("ExecuteLightPenIII_Click", null, EventArgs.Empty)));
+                    Assert.Equal("Could Not found LightPenIII ", ObdaNorSession.MessageBoxText(""));
+                    // A copy of ObdaNor stands in for LightPenIII: once started it opens the device too.
+                    File.Copy(typeof(LightPenForm).Assembly.Location, Path.Combine(folder, "LightPenIII.exe"));
+                    s.Call("ExecuteLightPenIII_Click", null, EventArgs.Empty);
+                    try
+                    {
+                        Assert.True(ObdaNorSession.WaitFor(() => s.LogLines().Count(l => l.StartsWith("mode normal")) == 2), "LightPenIII did not start");
+                    }
+                    finally
+                    {
+                        foreach (string cmdline in Directory.GetDirectories("/proc").Where(d => File.Exists(d + "/cmdline")))
+                        {
+                            try
+                            {
+                                if (File.ReadAllText(cmdline + "/cmdline").Contains("LightPenIII.exe"))
+                                    Process.GetProcessById(int.Parse(Path.GetFileName(cmdline))).Kill();
+                            }
+                            catch (Exception) { }
+                        }
+                    }
+                });
+            }
+        }
+
+        [Fact]
+        public void AboutShowsTheProgramAndGivesTheMenuBack()
+        {
+            using (ObdaNorSession s = new ObdaNorSession())
+            {
+                s.Form.BeginInvoke(new Action(() => s.Call("About_Click", null, EventArgs.Empty)));
+                About_Dlg about = null;
+                Assert.True(ObdaNorSession.WaitFor(() => (about = Application.OpenForms.OfType<About_Dlg>().FirstOrDefault()) != null));
+                string[] labels = (string[])about.Invoke(new Func<string[]>(() => about.Controls.OfType<Label>().Select(l => l.Text).ToArray()));
+                Assert.Equal(new[] { "Label_Company", "Label_SoftwareName", "Label_Version" }.Select(ObdaNorSession.Text), labels);
+                Assert.False(MenuEnabled(s));
+                about.Invoke(new Action(() => about.btn_OK.PerformClick()));
+                Assert.True(ObdaNorSession.WaitFor(() => !about.Visible));
+                Assert.True(MenuEnabled(s));
+            }
+        }
+
+        [Fact]
+        public void ExitEndsTheProgramUnlessSPDriverIsOpen()
+        {
+            Assert.Equal(3, RunExit("SP driver"));
+            Assert.Equal(0, RunExit(""));
+        }
+
+        /// <summary>Exit in a process of its own (ExitDriver), since it ends the whole process.</summary>
+        private static int RunExit(string windows)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Tests.exe") + "\" \"" + windows + "\"");
+            start.UseShellExecute = false;
+            start.RedirectStandardError = true;
+            using (Process driver = Process.Start(start))
+            {
+                string errors = driver.StandardError.ReadToEnd();
+                Assert.True(driver.WaitForExit(30000), "the exit driver hung");
+                Assert.True(driver.ExitCode != 1, errors);
+                return driver.ExitCode;
+            }
+        }
+
+        [Fact]
+        public void SettingsItemsSwitchBetweenMouseAndTouch()
+        {
+            using (ObdaNorSession s = new ObdaNorSession())
+            {
+                s.Form.Invoke(new Action(() => ((ToolStripMenuItem)s.Get("toolStripSettingMenuItem2")).PerformClick()));
+                Assert.True((bool)s.Get("TouchDeviceFlag"));
+                Assert.True(Menu(s, "toolStripSettingMenuItem2", m => m.Checked) && !Menu(s, "toolStripSettingMenuItem1", m => m.Checked));
+                s.Form.Invoke(new Action(() => ((ToolStripMenuItem)s.Get("toolStripSettingMenuItem1")).PerformClick()));
+                Assert.False((bool)s.Get("TouchDeviceFlag"));
+                Assert.True(Menu(s, "toolStripSettingMenuItem1", m => m.Checked) && !Menu(s, "toolStripSettingMenuItem2", m => m.Checked));
+            }
+        }
+
+        [Theory]
+        [InlineData("en-US", "Calibration", "Exit")]
+        [InlineData("de-DE", "Kalibrierung", "Beenden")]
+        [InlineData("ru-RU", "калибровка", "ВЫЙТИ")]
+        [InlineData("vi-VN", "Hiệu chỉnh", "Thoát")]
+        [InlineData("fr-FR", "Calibration", "Exit")]
+        public void LabelsFollowTheUsersLanguage(string culture, string calibration, string exit)
+        {
+            using (ObdaNorSession s = new ObdaNorSession(culture: culture))
+            {
+                Assert.Equal(calibration, Menu(s, "Calibration", m => m.Text));
+                Assert.Equal(calibration, (string)s.Get("Msg_CalibrationFinishTitle"));
+                Assert.Equal(exit, (string)s.Form.Invoke(new Func<string>(() => new PreviewForm().btn_Exit.Text)));
+            }
+        }
+    }
+}
