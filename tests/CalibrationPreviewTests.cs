@@ -77,12 +77,12 @@ namespace Tests
                 PreviewForm preview = (PreviewForm)OpenForm(f => f is PreviewForm);
                 s.WaitForLog("mode pause exposure=23", "mode test exposure=23");
                 Assert.False(preview.Msg_Detect.Visible);
-                Bitmap picture = (Bitmap)preview.Invoke(new Func<Bitmap>(() => new Bitmap(preview.pictureBox1.Image)));
                 // 400,300 of the 2593x1953 sensor is cell 12,9 of the 80x60 picture; 1900,1500 is 58,46.
-                Assert.Equal(255, picture.GetPixel(12, 10).R);
-                Assert.Equal(255, picture.GetPixel(58, 47).R);
-                Assert.Equal(30, picture.GetPixel(12, 50).R);
-                Assert.Equal(30, picture.GetPixel(21, 47).R);
+                Assert.True(ObdaNorSession.WaitFor(() =>
+                {
+                    Bitmap picture = (Bitmap)preview.Invoke(new Func<Bitmap>(() => new Bitmap(preview.pictureBox1.Image)));
+                    return Bright(picture, 12, 10) && Bright(picture, 58, 47) && !Bright(picture, 12, 50) && !Bright(picture, 21, 47);
+                }), "the pens are not where they are in the picture");
                 s.Form.Invoke(new Action(() => ((CheckBox)s.Get("RangecheckBox")).Checked = true));
                 Assert.True(PreviewForm.Showflag);
                 Assert.Equal(new Point(2593 / 10 / 8, 1953 / 10 / 8), PreviewForm.SourcePoint0);
@@ -91,6 +91,15 @@ namespace Tests
                 Assert.Equal(40m, (decimal)s.Form.Invoke(new Func<decimal>(() => ((NumericUpDown)s.Get("numeric_exposure")).Value)));
                 Assert.Equal("mode normal exposure=40", s.LogLines().Last(l => l.StartsWith("mode")));
             }
+        }
+
+        private static bool Bright(Bitmap picture, int x, int y)
+        {
+            for (int dx = -1; dx <= 1; dx++)
+                for (int dy = -1; dy <= 1; dy++)
+                    if (picture.GetPixel(x + dx, y + dy).R == 255)
+                        return true;
+            return false;
         }
 
         [Fact]

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using Xunit;
 
 namespace Tests
@@ -62,6 +61,8 @@ namespace Tests
         private string[] Statuses()
         {
             string[] lines = File.ReadAllLines(table);
+            if (lines.Length < 4)
+                return lines; // devcon is writing it
             return new[] { lines[2].Substring(lines[2].LastIndexOf('\t') + 1), lines[3].Substring(lines[3].LastIndexOf('\t') + 1) };
         }
 
@@ -90,8 +91,8 @@ namespace Tests
         {
             Setup(program, "OK");
             ExitsWithin(Start(program, argument), 30);
-            Thread.Sleep(2000); // the last devcon call is not waited for
-            Assert.Equal(new[] { "Error", "Error" }, Statuses());
+            // The last devcon call is not waited for.
+            Assert.True(ObdaNorSession.WaitFor(() => string.Join(",", Statuses()) == "Error,Error"), string.Join(",", Statuses()));
         }
 
         [Theory]
