@@ -39,6 +39,20 @@ namespace Tests
         }
 
         [Fact]
+        public void LeftClickOnTheTrayIconOpensTheMenu()
+        {
+            using (ObdaNorSession s = new ObdaNorSession())
+            {
+                ContextMenuStrip menu = (ContextMenuStrip)s.Get("contextMenuStrip1");
+                s.Form.Invoke(new Action(() => typeof(NotifyIcon).GetMethod("OnMouseClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .Invoke(s.Get("notifyIcon1"), new object[] { new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) })));
+                Assert.True((bool)s.Form.Invoke(new Func<bool>(() => menu.Visible)));
+                s.Form.Invoke(new Action(() => menu.Close()));
+                Assert.False(s.Form.IsDisposed);
+            }
+        }
+
+        [Fact]
         public void StartWithWindowsWritesAndRemovesTheRunValue()
         {
             Registry.CurrentUser.CreateSubKey(RunKey).DeleteValue("ObdaNor", false);

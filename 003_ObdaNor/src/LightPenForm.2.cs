@@ -780,9 +780,13 @@ namespace ObdaNor
             if (e.Button == MouseButtons.Left)
             {
                 // NotifyIcon shows its menu only on right click. Calling its non-public
-                // ShowContextMenu makes a left click open the menu too.
+                // ShowContextMenu makes a left click open the menu too; where NotifyIcon has no
+                // such method (Mono), the icon's own menu is shown at the cursor.
                 System.Reflection.MethodInfo methodInfo = typeof(NotifyIcon).GetMethod("ShowContextMenu", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-                methodInfo.Invoke(this.notifyIcon1, null);
+                if (methodInfo != null)
+                    methodInfo.Invoke(this.notifyIcon1, null);
+                else
+                    this.notifyIcon1.ContextMenuStrip.Show(Cursor.Position);
             }
         }
 
