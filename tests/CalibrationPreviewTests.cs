@@ -126,6 +126,7 @@ namespace Tests
                 preview.Invoke(new Action(() => preview.Msg_Detect.PerformClick()));
                 Assert.True(ObdaNorSession.WaitFor(() => preview.IsDisposed), "the preview did not close");
                 Assert.True((bool)s.Get("detectFlag"));
+                Assert.True((bool)s.Form.Invoke(new Func<bool>(() => ((ContextMenuStrip)s.Get("contextMenuStrip1")).Enabled)));
                 s.Feed("500,400", "");
                 s.WaitForLog("mode normal", "SendInput MOVE ABSOLUTE", "SendInput LEFTUP");
             }

@@ -107,6 +107,17 @@ namespace Tests
         }
 
         [Fact]
+        public void OffRecordsCodeNineWhenTheDriveStaysOff()
+        {
+            Setup("SP8-C2", "Error");
+            // devcon's *usbstor*sp8* pattern no longer reaches the drive.
+            File.WriteAllText(table, File.ReadAllText(table).Replace("USBSTOR\\CdRomSP8", "SCSI\\CdRomSP8"));
+            ExitsWithin(Start("SP8-C2", "OFF"), 90);
+            Assert.Equal(new[] { "OK", "Error" }, Statuses());
+            Assert.Contains("Error Code=9", File.ReadAllText(Path.Combine(home, "SP8-C2", "Log.ini")));
+        }
+
+        [Fact]
         public void OffCreatesNoMissingLog()
         {
             Setup("SP5-C", "Error");

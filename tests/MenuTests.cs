@@ -55,58 +55,67 @@ namespace Tests
         [Fact]
         public void StartWithWindowsWritesAndRemovesTheRunValue()
         {
-            Registry.CurrentUser.CreateSubKey(RunKey).DeleteValue("ObdaNor", false);
+            Assert.Equal(4, RunDriver("", "StartWithWindowsFromAnotherFolder"));
             using (ObdaNorSession s = new ObdaNorSession())
             {
+                // Here the program's folder is the test host's, which has no ObdaNor.exe: one in
+                // the current folder does not count.
                 InFolder(folder =>
                 {
                     File.WriteAllText(Path.Combine(folder, "ObdaNor.exe"), "");
-                    s.Form.Invoke(new Action(() => ((ToolStripMenuItem)s.Get("StartUp")).PerformClick()));
-                    Assert.Equal(Application.ExecutablePath, Registry.CurrentUser.OpenSubKey(RunKey).GetValue("ObdaNor"));
-                    Assert.True(Menu(s, "StartUp", m => m.Checked));
-                    s.Form.Invoke(new Action(() => ((ToolStripMenuItem)s.Get("StartUp")).PerformClick()));
-                    Assert.Null(Registry.CurrentUser.OpenSubKey(RunKey).GetValue("ObdaNor"));
-                    Registry.CurrentUser.OpenSubKey(RunKey, true).SetValue("ObdaNor", "elsewhere");
-                    s.Form.BeginInvoke(new Action(() => ((ToolStripMenuItem)s.Get("StartUp")).PerformClick()));
-                    Assert.Equal("The entry already exists", ObdaNorSession.MessageBoxText(""));
-                    Assert.Equal("elsewhere", Registry.CurrentUser.OpenSubKey(RunKey).GetValue("ObdaNor"));
-                    File.Delete(Path.Combine(folder, "ObdaNor.exe"));
                     s.Form.BeginInvoke(new Action(() => ((ToolStripMenuItem)s.Get("StartUp")).PerformClick()));
                     Assert.Equal("Could Not found ObdaNor!", ObdaNorSession.MessageBoxText(""));
                 });
             }
+        }
+
+        /// <summary>Run by ExitDriver, in a process whose folder holds ObdaNor.exe.</summary>
+        public static void StartWithWindowsFromAnotherFolder(ObdaNorSession s)
+        {
+            Registry.CurrentUser.CreateSubKey(RunKey).DeleteValue("ObdaNor", false);
+            s.Form.Invoke(new Action(() => ((ToolStripMenuItem)s.Get("StartUp")).PerformClick()));
+            Assert.Equal(Application.ExecutablePath, Registry.CurrentUser.OpenSubKey(RunKey).GetValue("ObdaNor"));
+            Assert.True(Menu(s, "StartUp", m => m.Checked));
+            s.Form.Invoke(new Action(() => ((ToolStripMenuItem)s.Get("StartUp")).PerformClick()));
+            Assert.Null(Registry.CurrentUser.OpenSubKey(RunKey).GetValue("ObdaNor"));
+            Registry.CurrentUser.OpenSubKey(RunKey, true).SetValue("ObdaNor", "elsewhere");
+            s.Form.BeginInvoke(new Action(() => ((ToolStripMenuItem)s.Get("StartUp")).PerformClick()));
+            Assert.Equal("The entry already exists", ObdaNorSession.MessageBoxText(""));
+            Assert.Equal("elsewhere", Registry.CurrentUser.OpenSubKey(RunKey).GetValue("ObdaNor"));
             Registry.CurrentUser.OpenSubKey(RunKey, true).DeleteValue("ObdaNor", false);
         }
 
         [Fact]
-        public void LightPenIIIStartsFromTheCurrentFolder()
+        public void LightPenIIIStartsFromTheProgramsFolder()
         {
-            using (ObdaNorSession s = new ObdaNorSession())
+            Assert.Equal(4, RunDriver("", "LightPenIIIFromAnotherFolder"));
+        }
+
+        /// <summary>Run by ExitDriver, in a process whose folder holds ObdaNor.exe.</summary>
+        public static void LightPenIIIFromAnotherFolder(ObdaNorSession s)
+        {
+            string copy = Path.Combine(Application.StartupPath, "LightPenIII.exe");
+            s.Form.BeginInvoke(new Action(() => s.Call("ExecuteLightPenIII_Click", null, EventArgs.Empty)));
+            Assert.Equal("Could Not found LightPenIII ", ObdaNorSession.MessageBoxText(""));
+            // A copy of ObdaNor stands in for LightPenIII: once started it opens the device too.
+            File.Copy(typeof(LightPenForm).Assembly.Location, copy);
+            try
             {
-                InFolder(folder =>
+                s.Call("ExecuteLightPenIII_Click", null, EventArgs.Empty);
+                Assert.True(ObdaNorSession.WaitFor(() => s.LogLines().Count(l => l.StartsWith("mode normal")) == 2), "LightPenIII did not start");
+            }
+            finally
+            {
+                foreach (string cmdline in Directory.GetDirectories("/proc").Where(d => File.Exists(d + "/cmdline")))
                 {
-                    s.Form.BeginInvoke(new Action(() => s.Call("ExecuteLightPenIII_Click", null, EventArgs.Empty)));
-                    Assert.Equal("Could Not found LightPenIII ", ObdaNorSession.MessageBoxText(""));
-                    // A copy of ObdaNor stands in for LightPenIII: once started it opens the device too.
-                    File.Copy(typeof(LightPenForm).Assembly.Location, Path.Combine(folder, "LightPenIII.exe"));
-                    s.Call("ExecuteLightPenIII_Click", null, EventArgs.Empty);
                     try
                     {
-                        Assert.True(ObdaNorSession.WaitFor(() => s.LogLines().Count(l => l.StartsWith("mode normal")) == 2), "LightPenIII did not start");
+                        if (File.ReadAllText(cmdline + "/cmdline").Contains("LightPenIII.exe"))
+                            Process.GetProcessById(int.Parse(Path.GetFileName(cmdline))).Kill();
                     }
-                    finally
-                    {
-                        foreach (string cmdline in Directory.GetDirectories("/proc").Where(d => File.Exists(d + "/cmdline")))
-                        {
-                            try
-                            {
-                                if (File.ReadAllText(cmdline + "/cmdline").Contains("LightPenIII.exe"))
-                                    Process.GetProcessById(int.Parse(Path.GetFileName(cmdline))).Kill();
-                            }
-                            catch (Exception) { }
-                        }
-                    }
-                });
+                    catch (Exception) { }
+                }
+                File.Delete(copy);
             }
         }
 
@@ -130,14 +139,17 @@ namespace Tests
         [Fact]
         public void ExitEndsTheProgramUnlessSPDriverIsOpen()
         {
-            Assert.Equal(3, RunExit("SP driver"));
-            Assert.Equal(0, RunExit(""));
+            Assert.Equal(3, RunDriver("SP driver"));
+            Assert.Equal(0, RunDriver(""));
         }
 
-        /// <summary>Exit in a process of its own (ExitDriver), since it ends the whole process.</summary>
-        private static int RunExit(string windows)
+        /// <summary>
+        /// Exit, or the named test, in a process of its own (ExitDriver): Exit ends the whole
+        /// process, and there the program's folder is the tests' own, which holds ObdaNor.exe.
+        /// </summary>
+        private static int RunDriver(string windows, string test = "")
         {
-            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Tests.exe") + "\" \"" + windows + "\"");
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Tests.exe") + "\" \"" + windows + "\" " + test);
             start.UseShellExecute = false;
             start.RedirectStandardError = true;
             using (Process driver = Process.Start(start))

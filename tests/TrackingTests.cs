@@ -90,6 +90,30 @@ namespace Tests
         }
 
         [Fact]
+        public void NoPenCodesReleaseThePenInMouseAndTouchMode()
+        {
+            using (ObdaNorSession s = new ObdaNorSession())
+            {
+                // The no-pen count, with no pen in the five slots.
+                byte[] noPen = Enumerable.Repeat((byte)0xFF, 64).ToArray();
+                noPen[0] = 1;
+                noPen[1] = 0;
+                s.Feed(Prime);
+                s.WaitForLog("SendInput LEFTUP");
+                s.Feed("648,488", "700,500");
+                s.WaitForLog("SendInput LEFTUP", "SendInput LEFTDOWN");
+                s.Call("ShowHIDData", noPen);
+                s.WaitForLog("SendInput LEFTUP", "SendInput LEFTDOWN", "SendInput LEFTUP");
+                s.Call("toolStripSettingMenuItem2_Click", null, EventArgs.Empty);
+                s.Feed("800,900", "810,910");
+                s.WaitForLog("touch [state=7");
+                noPen[2] = 253;
+                s.Call("ShowHIDData", noPen);
+                s.WaitForLog("touch [state=7", "touch [state=4");
+            }
+        }
+
+        [Fact]
         public void TouchModeKeepsEachPensContactIdAndReleasesThem()
         {
             using (ObdaNorSession s = new ObdaNorSession())
@@ -168,7 +192,21 @@ namespace Tests
                 s.Form.Invoke(new Action(() => typeof(LightPenForm).GetMethod("IDCheckFunction", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(s.Form, args)));
                 Assert.Equal(new Point(100, 100), ((List<Point>)s.Get("ePoint1")).Last());
                 Assert.Equal(new Point(115, 100), ((List<Point>)s.Get("ePoint2")).Last());
-                Assert.Equal(new[] { new Point(300, 100) }, (List<Point>)args[0]);
+                // The new point starts a stroke on the first pen that was idle, not lost with pen 1.
+                Assert.Equal(new[] { new Point(300, 100) }, (List<Point>)s.Get("ePoint3"));
+                Assert.Empty((List<Point>)args[0]);
+                // A third pen whose nearest point is the same one, but past its own limit, has no
+                // claim on it.
+                s.Set("ePoint2", new List<Point> { new Point(120, 100) });
+                s.Set("pen1Use", false);
+                s.Set("pen2Use", false);
+                s.Set("ePoint3", new List<Point> { new Point(160, 100) });
+                s.Set("oldPen3Use", true);
+                s.Set("oldspeed3", 10.0);
+                args[0] = new List<Point> { new Point(115, 100) };
+                s.Form.Invoke(new Action(() => typeof(LightPenForm).GetMethod("IDCheckFunction", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(s.Form, args)));
+                Assert.Equal(new Point(115, 100), ((List<Point>)s.Get("ePoint2")).Last());
+                Assert.Equal(new Point(160, 100), ((List<Point>)s.Get("ePoint3")).Last());
             }
         }
 

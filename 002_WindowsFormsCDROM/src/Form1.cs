@@ -325,6 +325,7 @@ namespace WindowsFormsCDROM
                 System.Threading.Thread.Sleep(5000);
                 // The for loop always runs all ten passes, about 20 seconds plus the 5-second
                 // wait, because the break below only leaves the inner foreach.
+                int errorCode = 0;
                 for (int j = 0; j < 10; j++)
                 {
                     ManagementObjectSearcher searcher1 = new ManagementObjectSearcher("SELECT * FROM  Win32_CDROMDrive ");
@@ -338,6 +339,7 @@ namespace WindowsFormsCDROM
                             {
                                 EnableCDROM();
                                 writeINI(9);
+                                errorCode = 9;
                                 #region "on My Document"
                                 debugFolderPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                                 String filePath = debugFolderPath + "\\SP8-C2\\";
@@ -353,14 +355,17 @@ namespace WindowsFormsCDROM
                                 #endregion on My Document
 
                             }
-                            else break;
+                            else
+                            {
+                                errorCode = 0;
+                                break;
+                            }
                         }
                     }
                     System.Threading.Thread.Sleep(2000);
                 }
-                // This runs after every pass, so it replaces any 9 logged inside the loop whenever
-                // the method gets this far.
-                writeINI(0);
+                // The code of the last pass stays: 0 once the drive reports "OK", else 9.
+                writeINI(errorCode);
                 this.Cursor = Cursors.Default;
                 System.Environment.Exit(System.Environment.ExitCode);
                 Application.Exit();
@@ -378,7 +383,7 @@ namespace WindowsFormsCDROM
 
                     // A volume labelled "SP8-C2" counts as the drive being present, and then
                     // nothing else is done.
-                    if (mod["VolumeName"].ToString() == "SP8-C2")
+                    if (mod["VolumeName"] != null && mod["VolumeName"].ToString() == "SP8-C2")
                     {
                         hasdrive = true;
                     }

@@ -67,18 +67,21 @@ namespace ObdaNor
             HIDOverlapped.OffsetHigh = 0;
             int numberOfBytesRead = 0;
             int r;
+            bool pending = false;
             Byte[] readBuffer1 = new Byte[OpenCapabilities.InputReportByteLength];
 
             while (true)
             {
-                    Win32Api.ReadFile(OpenHIDHandle, readBuffer1,
+                if (!pending)
+                    pending = !Win32Api.ReadFile(OpenHIDHandle, readBuffer1,
                     OpenCapabilities.InputReportByteLength, out numberOfBytesRead,
-                    ref HIDOverlapped);
-                // This waits at most one second. On a timeout the same buffer is read again
-                // without showing anything.
+                    ref HIDOverlapped) && Marshal.GetLastWin32Error() == Win32Api.ERROR_IO_PENDING;
+                // This waits at most one second. A read still pending after a timeout is waited
+                // for again, not issued anew over the same OVERLAPPED and buffer.
                 r = Win32Api.WaitForSingleObject(ol_rd_evt_handle, 1000);
                 if (r == 0)
                 {
+                    pending = false;
                     if (ShowData != null)
                         try
                         {
@@ -91,15 +94,16 @@ namespace ObdaNor
                         }
                 }
 
-                Win32Api.ResetEvent(ol_rd_evt_handle);
+                if (!pending)
+                    Win32Api.ResetEvent(ol_rd_evt_handle);
             }
         }
 
         private void StartUp_Click(object sender, EventArgs e)
         {
-            // Both exe checks look in the current directory, which can differ from the application
-            // folder when the program is started from Run.
-            string strfile = System.IO.Directory.GetCurrentDirectory();
+            // Both exe checks look in the application folder, not the current directory, which
+            // differs from it when the program is started from Run.
+            string strfile = Application.StartupPath;
             strfile = strfile + "\\ObdaNor.exe";
             bool isExe = File.Exists(strfile);
             if (!isExe)
@@ -131,19 +135,20 @@ namespace ObdaNor
                 }
                 StartUp.Checked = false;
             }
+            Run.Close();
         }
 
         private void ExecuteLightPenIII_Click(object sender, EventArgs e)
         {
             bool isExe;
-            string strfile = System.IO.Directory.GetCurrentDirectory();
+            string strfile = Application.StartupPath;
             strfile = strfile + "\\LightPenIII.exe";
             isExe = File.Exists(strfile);
             if (isExe)
             {
                 ProcessStartInfo ProInfo = new ProcessStartInfo();
-                ProInfo.WorkingDirectory = System.IO.Directory.GetCurrentDirectory();
-                ProInfo.FileName = "LightPenIII.exe";
+                ProInfo.WorkingDirectory = Application.StartupPath;
+                ProInfo.FileName = strfile;
                 Process.Start(ProInfo);
             }
             else
@@ -640,6 +645,7 @@ namespace ObdaNor
 
         private void previewDialog_FormClosed(object sender, FormClosedEventArgs e)
         {
+            notifyIcon1.ContextMenuStrip.Enabled = true;
             numeric_exposure.Value = tempPreviewExposureValue;
 
             b_IsPreviewOn = false;
@@ -668,11 +674,11 @@ namespace ObdaNor
                 // writes on the last column and row stay inside it.
                 Bitmap BMP = new Bitmap(81, 61, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
                 // The counter only advances on reports whose first byte is 4, so other reports are
-                // skipped. If the device never sends such a report, this loop never ends and the
-                // UI thread blocks.
+                // skipped. A failed read (the device gone) ends the picture where it is.
                 for (int i = 0; i < 80;)
                 {
-                    Win32Api.ReadFile(OpenHIDHandle, inBuffer, 64, out IoCount, ref HIDOverlapped);
+                    if (!Win32Api.ReadFile(OpenHIDHandle, inBuffer, 64, out IoCount, ref HIDOverlapped))
+                        break;
                     if (inBuffer[0] == 4)
                     {
                         i++;
@@ -702,7 +708,10 @@ namespace ObdaNor
                 // Rotating by 180 and flipping on X comes out the same as a vertical flip. This
                 // undoes the bottom-up row order used above.
                 BMP.RotateFlip(RotateFlipType.Rotate180FlipX);
+                Image oldImage = previewDialog.pictureBox1.Image;
                 previewDialog.pictureBox1.Image = BMP;
+                if (oldImage != null)
+                    oldImage.Dispose();
                 previewDialog.pictureBox1.Refresh();
             }
         }

@@ -257,8 +257,8 @@ namespace ObdaNor
                     nearestPoint5 = checkDisPoints[Convert.ToInt32(nearestIndex5)];
                 }
             }
-            // Phase 2: only points claimed by two or more pens are settled here, and the pen with
-            // the smallest distance gets the point. A point claimed by a single pen is not
+            // Phase 2: only points claimed by two or more pens are settled here, and the claiming
+            // pen with the smallest distance gets the point. A point claimed by a single pen is not
             // assigned here. That pen still has penNUse false and picks the point up in phase 3.
             for (int n = 0; n <= matchCounts.GetUpperBound(0); n++)
             {
@@ -269,31 +269,31 @@ namespace ObdaNor
                 double[] distances = new double[matchCounts[n]];
                 double[] penIds = new double[matchCounts[n]];
                 int count = 0;
-                if (nearestIndex1 == n)
+                if (nearestIndex1 == n && minDistance1 < oldspeed1)
                 {
                     distances[count] = minDistance1;
                     penIds[count] = 1.0;
                     count++;
                 }
-                if (nearestIndex2 == n)
+                if (nearestIndex2 == n && minDistance2 < oldspeed2)
                 {
                     distances[count] = minDistance2;
                     penIds[count] = 2.0;
                     count++;
                 }
-                if (nearestIndex3 == n)
+                if (nearestIndex3 == n && minDistance3 < oldspeed3)
                 {
                     distances[count] = minDistance3;
                     penIds[count] = 3.0;
                     count++;
                 }
-                if (nearestIndex4 == n)
+                if (nearestIndex4 == n && minDistance4 < oldspeed4)
                 {
                     distances[count] = minDistance4;
                     penIds[count] = 4.0;
                     count++;
                 }
-                if (nearestIndex5 == n)
+                if (nearestIndex5 == n && minDistance5 < oldspeed5)
                 {
                     distances[count] = minDistance5;
                     penIds[count] = 5.0;
@@ -444,46 +444,34 @@ namespace ObdaNor
             {
                 return;
             }
-            // Each remaining point is offered to the lowest-numbered pen that is free this frame.
-            // A pen that was active last frame but is now unmatched is not handed a new point in
-            // this pass.
-            for (int pointIndex = 0; pointIndex < checkDisPoints.Count; pointIndex++)
+            // Each remaining point is offered to the lowest-numbered pen that is free this frame
+            // and was idle last frame. A pen that was active last frame but is now unmatched is
+            // not handed a new point in this pass. Once no such pen is left, the rest stay.
+            for (int pointIndex = 0; pointIndex < checkDisPoints.Count;)
             {
-                if (!pen1Use)
+                if (!pen1Use && !oldPen1Use)
                 {
-                    if (!oldPen1Use)
-                    {
-                        ePoint1.Add(checkDisPoints[pointIndex]);
-                        checkDisPoints.RemoveAt(pointIndex);
-                        pen1Use = true;
-                    }
+                    ePoint1.Add(checkDisPoints[pointIndex]);
+                    checkDisPoints.RemoveAt(pointIndex);
+                    pen1Use = true;
                 }
-                else if (!pen2Use)
+                else if (!pen2Use && !oldPen2Use)
                 {
-                    if (!oldPen2Use)
-                    {
-                        ePoint2.Add(checkDisPoints[pointIndex]);
-                        checkDisPoints.RemoveAt(pointIndex);
-                        pen2Use = true;
-                    }
+                    ePoint2.Add(checkDisPoints[pointIndex]);
+                    checkDisPoints.RemoveAt(pointIndex);
+                    pen2Use = true;
                 }
-                else if (!pen3Use)
+                else if (!pen3Use && !oldPen3Use)
                 {
-                    if (!oldPen3Use)
-                    {
-                        ePoint3.Add(checkDisPoints[pointIndex]);
-                        checkDisPoints.RemoveAt(pointIndex);
-                        pen3Use = true;
-                    }
+                    ePoint3.Add(checkDisPoints[pointIndex]);
+                    checkDisPoints.RemoveAt(pointIndex);
+                    pen3Use = true;
                 }
-                else if (!pen4Use)
+                else if (!pen4Use && !oldPen4Use)
                 {
-                    if (!oldPen4Use)
-                    {
-                        ePoint4.Add(checkDisPoints[pointIndex]);
-                        checkDisPoints.RemoveAt(pointIndex);
-                        pen4Use = true;
-                    }
+                    ePoint4.Add(checkDisPoints[pointIndex]);
+                    checkDisPoints.RemoveAt(pointIndex);
+                    pen4Use = true;
                 }
                 else if (!pen5Use && !oldPen5Use)
                 {
@@ -491,6 +479,8 @@ namespace ObdaNor
                     checkDisPoints.RemoveAt(pointIndex);
                     pen5Use = true;
                 }
+                else
+                    break;
             }
         }
 

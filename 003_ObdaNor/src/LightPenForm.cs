@@ -47,7 +47,9 @@ namespace ObdaNor
             // device is further down.
             if (buffer[0] == 1 && TouchDeviceFlag)
             {
+                Icon oldIcon = notifyIcon1.Icon;
                 notifyIcon1.Icon = new Icon(this.GetType(), "Connect.ico");
+                oldIcon.Dispose();
 
                 if (buffer[2] > 0)
                 {
@@ -75,9 +77,10 @@ namespace ObdaNor
                         pen[4].X = buffer[27] + buffer[28] * 256;
                         pen[4].Y = buffer[29] + buffer[30] * 256;
 
-                        // Only the first buffer[2] slots are examined. Slots past the reported
-                        // count are decoded above but never used.
-                        for (int i = 0; i < (Convert.ToInt32(buffer[2])); i++)
+                        // Only the first buffer[2] slots, and no more than the five a report
+                        // holds (the no-pen codes 253 and 255 are larger), are examined. Slots
+                        // past the reported count are decoded above but never used.
+                        for (int i = 0; i < (Convert.ToInt32(buffer[2])) && i < pen.Length; i++)
                         {
                             // Points outside the active area are dropped and do not count toward
                             // validPenCount.
@@ -1444,7 +1447,9 @@ namespace ObdaNor
             /////////-----------無觸控
             else if (buffer[0] == 1 && !TouchDeviceFlag)
             {
+                Icon oldIcon = notifyIcon1.Icon;
                 notifyIcon1.Icon = new Icon(this.GetType(), "Connect.ico");
+                oldIcon.Dispose();
 
                 if (buffer[2] > 0)
                 {
@@ -1467,7 +1472,7 @@ namespace ObdaNor
 
                         // Unlike the touch path, this has no distance filter, and the cap is fixed
                         // at five points.
-                        for (int i = 0; i < (Convert.ToInt32(buffer[2])); i++)
+                        for (int i = 0; i < (Convert.ToInt32(buffer[2])) && i < pen.Length; i++)
                         {
                             if (checkPointInArea(pen[i].X, pen[i].Y))
                             {

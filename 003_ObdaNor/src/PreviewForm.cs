@@ -325,6 +325,9 @@ namespace ObdaNor
                 e.Graphics.DrawLine(ShowRp, ReferenceSourcePoint3, ReferenceSourcePoint2);
                 e.Graphics.DrawLine(ShowRp, ReferenceSourcePoint2, ReferenceSourcePoint0);
             }
+            animationPen.Dispose();
+            Showp.Dispose();
+            ShowRp.Dispose();
         }
 
     }

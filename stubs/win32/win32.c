@@ -216,7 +216,8 @@ int WaitForSingleObject(void *h, int ms)
 }
 
 /* One input report: pen data in normal mode (report 1), a row of the picture in the test mode
- * (report 4), nothing while paused. Waits up to half a second for a frame line. */
+ * (report 4), nothing while paused or once unplugged. Waits up to half a second for a frame line;
+ * without one the read fails (not pending), and the driver issues it again. */
 BOOL ReadFile(void *h, unsigned char *buffer, int length, int *read, OVERLAPPED *overlapped)
 {
     int got = 0;
@@ -228,9 +229,7 @@ BOOL ReadFile(void *h, unsigned char *buffer, int length, int *read, OVERLAPPED 
             return 0;
         }
         memset(buffer, 0, length);
-        if (mode == MODE_TEST) {
-            if (image_row == 0)
-                next_frame();
+        if (mode == MODE_TEST && !(image_row == 0 && next_frame() && is_unplugged())) {
             buffer[0] = 4;
             for (int j = 0; j < 60 && j + 1 < length; j++) {
                 int sample = image_row * 60 + j;
@@ -255,7 +254,7 @@ BOOL ReadFile(void *h, unsigned char *buffer, int length, int *read, OVERLAPPED 
             return 0;
     }
     if (!got)
-        return 0; /* pending: the event stays unsignalled */
+        return 0; /* failed: the event stays unsignalled */
     if (read)
         *read = length;
     if (overlapped && overlapped->hEvent && ((EVENT *)overlapped->hEvent)->magic == EVENT_MAGIC)

@@ -257,6 +257,7 @@ namespace WindowsFormsCDROM
                 this.Cursor = Cursors.WaitCursor;
                 // Gives the re-enabled device time to appear before WMI is queried.
                 Thread.Sleep(5000);
+                int errorCode = 0;
                 for (int retry = 0; retry < 10; retry++)
                 {
                     ManagementObjectSearcher query = new ManagementObjectSearcher("SELECT * FROM  Win32_CDROMDrive ");
@@ -265,13 +266,17 @@ namespace WindowsFormsCDROM
                         if (drive["Name"].ToString() == "SP5-C USB Device")
                         {
                             if (drive["Status"].ToString() == "OK")
+                            {
+                                errorCode = 0;
                                 break;
+                            }
                             else
                             {
                                 // A drive that is present but not "OK" is re-enabled and code 9 is
                                 // recorded.
                                 EnableCDROM();
                                 writeINI(9);
+                                errorCode = 9;
                                 path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
                                 string DevconDir = path + @"\SP5-C\";
                                 string folderName = @"devcon.exe";
@@ -290,8 +295,8 @@ namespace WindowsFormsCDROM
                     }
                     Thread.Sleep(2000);
                 }
-                // Always runs once the loop ends, after any code 9 written inside it.
-                writeINI(0);
+                // The code of the last pass stays: 0 once the drive reports "OK", else 9.
+                writeINI(errorCode);
                 this.Cursor = Cursors.Default;
                 System.Environment.Exit(System.Environment.ExitCode);
                 Application.Exit();
