@@ -95,6 +95,7 @@ namespace Tests
         public static void LightPenIIIFromAnotherFolder(ObdaNorSession s)
         {
             string copy = Path.Combine(Application.StartupPath, "LightPenIII.exe");
+            File.Delete(copy);
             s.Form.BeginInvoke(new Action(() => s.Call("ExecuteLightPenIII_Click", null, EventArgs.Empty)));
             Assert.Equal("Could Not found LightPenIII ", ObdaNorSession.MessageBoxText(""));
             // A copy of ObdaNor stands in for LightPenIII: once started it opens the device too.
@@ -154,9 +155,12 @@ namespace Tests
             start.RedirectStandardError = true;
             using (Process driver = Process.Start(start))
             {
-                string errors = driver.StandardError.ReadToEnd();
-                Assert.True(driver.WaitForExit(30000), "the exit driver hung");
-                Assert.True(driver.ExitCode != 1, errors);
+                System.Threading.Tasks.Task<string> errors = driver.StandardError.ReadToEndAsync();
+                bool exited = driver.WaitForExit(30000);
+                if (!exited)
+                    driver.Kill();
+                Assert.True(exited, "the driver hung");
+                Assert.True(driver.ExitCode != 1, errors.Result);
                 return driver.ExitCode;
             }
         }
