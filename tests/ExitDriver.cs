@@ -18,7 +18,7 @@ namespace Tests
             if (args.Length > 1)
             {
                 Directory.SetCurrentDirectory(Path.GetTempPath());
-                typeof(MenuTests).GetMethod(args[1]).Invoke(null, new object[] { s });
+                typeof(MenuTests).GetMethod(args[1], System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, new object[] { s });
                 s.Dispose();
                 return 4;
             }

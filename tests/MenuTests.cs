@@ -70,7 +70,7 @@ namespace Tests
         }
 
         /// <summary>Run by ExitDriver, in a process whose folder holds ObdaNor.exe.</summary>
-        public static void StartWithWindowsFromAnotherFolder(ObdaNorSession s)
+        internal static void StartWithWindowsFromAnotherFolder(ObdaNorSession s)
         {
             Registry.CurrentUser.CreateSubKey(RunKey).DeleteValue("ObdaNor", false);
             s.Form.Invoke(new Action(() => ((ToolStripMenuItem)s.Get("StartUp")).PerformClick()));
@@ -92,7 +92,7 @@ namespace Tests
         }
 
         /// <summary>Run by ExitDriver, in a process whose folder holds ObdaNor.exe.</summary>
-        public static void LightPenIIIFromAnotherFolder(ObdaNorSession s)
+        internal static void LightPenIIIFromAnotherFolder(ObdaNorSession s)
         {
             string copy = Path.Combine(Application.StartupPath, "LightPenIII.exe");
             File.Delete(copy);
