@@ -4,10 +4,8 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using System.Drawing;
-using System.Drawing.Imaging;
 using Microsoft.Win32.SafeHandles;
 using System.Runtime.InteropServices;
-using System.IO;
 using System.IO.Ports;
 using System.Management;
 
@@ -365,21 +363,14 @@ namespace ObdaNor
 
                                     // Bytes 10 to 13 get the low 16 bits of the last point in
                                     // pixels, taken from BitConverter in machine byte order
-                                    // (little-endian on x86/x64). The stream, writer and
-                                    // BitmapData are used only as holders here.
-                                    MemoryStream ms = new MemoryStream();
-                                    BinaryWriter w = new BinaryWriter(ms);
-                                    BitmapData padlockB = new BitmapData();
-                                    padlockB.Width = Convert.ToInt32(p1LastPoint.X);
-                                    padlockB.Height = Convert.ToInt32(p1LastPoint.Y);
+                                    // (little-endian on x86/x64).
+                                    byte[] xBytes = BitConverter.GetBytes(p1LastPoint.X);
+                                    byte[] yBytes = BitConverter.GetBytes(p1LastPoint.Y);
 
-                                    byte[] byteWidth = BitConverter.GetBytes(padlockB.Width);
-                                    byte[] byteHeight = BitConverter.GetBytes(padlockB.Height);
-
-                                    FullReportBuffer[10] = byteWidth[0];
-                                    FullReportBuffer[11] = byteWidth[1];
-                                    FullReportBuffer[12] = byteHeight[0];
-                                    FullReportBuffer[13] = byteHeight[1];
+                                    FullReportBuffer[10] = xBytes[0];
+                                    FullReportBuffer[11] = xBytes[1];
+                                    FullReportBuffer[12] = yBytes[0];
+                                    FullReportBuffer[13] = yBytes[1];
                                     // Byte 16 is the number of contacts in this report. A release
                                     // report always carries one.
                                     FullReportBuffer[16] = 1;
@@ -436,19 +427,13 @@ namespace ObdaNor
                                     FullReportBuffer[8] = (byte)((Convert.ToInt32((int)(p2LastPoint.Y * (32768 / screenHeight))) & 0x00FF));
                                     FullReportBuffer[9] = (byte)((Convert.ToInt32((int)(p2LastPoint.Y * (32768 / screenHeight))) & 0xFF00) >> 8);
 
-                                    MemoryStream ms = new MemoryStream();
-                                    BinaryWriter w = new BinaryWriter(ms);
-                                    BitmapData padlockB = new BitmapData();
-                                    padlockB.Width = Convert.ToInt32(p2LastPoint.X);
-                                    padlockB.Height = Convert.ToInt32(p2LastPoint.Y);
+                                    byte[] xBytes = BitConverter.GetBytes(p2LastPoint.X);
+                                    byte[] yBytes = BitConverter.GetBytes(p2LastPoint.Y);
 
-                                    byte[] byteWidth = BitConverter.GetBytes(padlockB.Width);
-                                    byte[] byteHeight = BitConverter.GetBytes(padlockB.Height);
-
-                                    FullReportBuffer[10] = byteWidth[0];
-                                    FullReportBuffer[11] = byteWidth[1];
-                                    FullReportBuffer[12] = byteHeight[0];
-                                    FullReportBuffer[13] = byteHeight[1];
+                                    FullReportBuffer[10] = xBytes[0];
+                                    FullReportBuffer[11] = xBytes[1];
+                                    FullReportBuffer[12] = yBytes[0];
+                                    FullReportBuffer[13] = yBytes[1];
                                     FullReportBuffer[16] = 1;
 
                                     if (MouseorPoint == false)
@@ -491,19 +476,13 @@ namespace ObdaNor
                                     FullReportBuffer[8] = (byte)((Convert.ToInt32((int)(p3LastPoint.Y * (32768 / screenHeight))) & 0x00FF));
                                     FullReportBuffer[9] = (byte)((Convert.ToInt32((int)(p3LastPoint.Y * (32768 / screenHeight))) & 0xFF00) >> 8);
 
-                                    MemoryStream ms = new MemoryStream();
-                                    BinaryWriter w = new BinaryWriter(ms);
-                                    BitmapData padlockB = new BitmapData();
-                                    padlockB.Width = Convert.ToInt32(p3LastPoint.X);
-                                    padlockB.Height = Convert.ToInt32(p3LastPoint.Y);
+                                    byte[] xBytes = BitConverter.GetBytes(p3LastPoint.X);
+                                    byte[] yBytes = BitConverter.GetBytes(p3LastPoint.Y);
 
-                                    byte[] byteWidth = BitConverter.GetBytes(padlockB.Width);
-                                    byte[] byteHeight = BitConverter.GetBytes(padlockB.Height);
-
-                                    FullReportBuffer[10] = byteWidth[0];
-                                    FullReportBuffer[11] = byteWidth[1];
-                                    FullReportBuffer[12] = byteHeight[0];
-                                    FullReportBuffer[13] = byteHeight[1];
+                                    FullReportBuffer[10] = xBytes[0];
+                                    FullReportBuffer[11] = xBytes[1];
+                                    FullReportBuffer[12] = yBytes[0];
+                                    FullReportBuffer[13] = yBytes[1];
                                     FullReportBuffer[16] = 1;
 
                                     if (MouseorPoint == false)
@@ -545,19 +524,13 @@ namespace ObdaNor
                                     FullReportBuffer[8] = (byte)((Convert.ToInt32((int)(p4LastPoint.Y * (32768 / screenHeight))) & 0x00FF));
                                     FullReportBuffer[9] = (byte)((Convert.ToInt32((int)(p4LastPoint.Y * (32768 / screenHeight))) & 0xFF00) >> 8);
 
-                                    MemoryStream ms = new MemoryStream();
-                                    BinaryWriter w = new BinaryWriter(ms);
-                                    BitmapData padlockB = new BitmapData();
-                                    padlockB.Width = Convert.ToInt32(p4LastPoint.X);
-                                    padlockB.Height = Convert.ToInt32(p4LastPoint.Y);
+                                    byte[] xBytes = BitConverter.GetBytes(p4LastPoint.X);
+                                    byte[] yBytes = BitConverter.GetBytes(p4LastPoint.Y);
 
-                                    byte[] byteWidth = BitConverter.GetBytes(padlockB.Width);
-                                    byte[] byteHeight = BitConverter.GetBytes(padlockB.Height);
-
-                                    FullReportBuffer[10] = byteWidth[0];
-                                    FullReportBuffer[11] = byteWidth[1];
-                                    FullReportBuffer[12] = byteHeight[0];
-                                    FullReportBuffer[13] = byteHeight[1];
+                                    FullReportBuffer[10] = xBytes[0];
+                                    FullReportBuffer[11] = xBytes[1];
+                                    FullReportBuffer[12] = yBytes[0];
+                                    FullReportBuffer[13] = yBytes[1];
                                     FullReportBuffer[16] = 1;
 
                                     if (MouseorPoint == false)
@@ -599,19 +572,13 @@ namespace ObdaNor
                                     FullReportBuffer[8] = (byte)((Convert.ToInt32((int)(p5LastPoint.Y * (32768 / screenHeight))) & 0x00FF));
                                     FullReportBuffer[9] = (byte)((Convert.ToInt32((int)(p5LastPoint.Y * (32768 / screenHeight))) & 0xFF00) >> 8);
 
-                                    MemoryStream ms = new MemoryStream();
-                                    BinaryWriter w = new BinaryWriter(ms);
-                                    BitmapData padlockB = new BitmapData();
-                                    padlockB.Width = Convert.ToInt32(p5LastPoint.X);
-                                    padlockB.Height = Convert.ToInt32(p5LastPoint.Y);
+                                    byte[] xBytes = BitConverter.GetBytes(p5LastPoint.X);
+                                    byte[] yBytes = BitConverter.GetBytes(p5LastPoint.Y);
 
-                                    byte[] byteWidth = BitConverter.GetBytes(padlockB.Width);
-                                    byte[] byteHeight = BitConverter.GetBytes(padlockB.Height);
-
-                                    FullReportBuffer[10] = byteWidth[0];
-                                    FullReportBuffer[11] = byteWidth[1];
-                                    FullReportBuffer[12] = byteHeight[0];
-                                    FullReportBuffer[13] = byteHeight[1];
+                                    FullReportBuffer[10] = xBytes[0];
+                                    FullReportBuffer[11] = xBytes[1];
+                                    FullReportBuffer[12] = yBytes[0];
+                                    FullReportBuffer[13] = yBytes[1];
                                     FullReportBuffer[16] = 1;
 
                                     if (MouseorPoint == false)
@@ -710,21 +677,15 @@ namespace ObdaNor
                                     FullReportBuffer[8] = (byte)((Convert.ToInt32((int)(tempY1 * (32768 / screenHeight))) & 0x00FF));
                                     FullReportBuffer[9] = (byte)((Convert.ToInt32((int)(tempY1 * (32768 / screenHeight))) & 0xFF00) >> 8);
 
-                                    MemoryStream ms = new MemoryStream();
-                                    BinaryWriter w = new BinaryWriter(ms);
-                                    BitmapData padlockB = new BitmapData();
                                     // Bytes 10 to 13 repeat the pixel position, low 16 bits, as in
                                     // the release reports.
-                                    padlockB.Width = Convert.ToInt32(tempX1);
-                                    padlockB.Height = Convert.ToInt32(tempY1);
+                                    byte[] xBytes = BitConverter.GetBytes(Convert.ToInt32(tempX1));
+                                    byte[] yBytes = BitConverter.GetBytes(Convert.ToInt32(tempY1));
 
-                                    byte[] byteWidth = BitConverter.GetBytes(padlockB.Width);
-                                    byte[] byteHeight = BitConverter.GetBytes(padlockB.Height);
-
-                                    FullReportBuffer[10] = byteWidth[0];
-                                    FullReportBuffer[11] = byteWidth[1];
-                                    FullReportBuffer[12] = byteHeight[0];
-                                    FullReportBuffer[13] = byteHeight[1];
+                                    FullReportBuffer[10] = xBytes[0];
+                                    FullReportBuffer[11] = xBytes[1];
+                                    FullReportBuffer[12] = yBytes[0];
+                                    FullReportBuffer[13] = yBytes[1];
                                     FullReportBuffer[16] = 1;
 
                                     if (MouseorPoint == false)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 using System.Text;
 using Microsoft.Win32;
@@ -528,17 +527,13 @@ namespace ObdaNor
             bufferW[7] = Convert.ToByte((decimal.ToInt32((int)(ePoint[ePoint.Count - 1].X * (32768f / screenWidth))) & 0xFF00) >> 8);
             bufferW[8] = (byte)(decimal.ToInt32((int)(ePoint[ePoint.Count - 1].Y * (32768f / screenHeight))) & 0xFF);
             bufferW[9] = Convert.ToByte((decimal.ToInt32((int)(ePoint[ePoint.Count - 1].Y * (32768f / screenHeight))) & 0xFF00) >> 8);
-            // BitmapData serves only as a holder for two ints here. Bytes 10 to 13 carry the low
-            // 16 bits of the raw pixel X and Y, little-endian.
-            BitmapData bitmapData = new BitmapData();
-            bitmapData.Width = Convert.ToInt32(ePoint[ePoint.Count - 1].X);
-            bitmapData.Height = Convert.ToInt32(ePoint[ePoint.Count - 1].Y);
-            byte[] widthBytes = BitConverter.GetBytes(bitmapData.Width);
-            byte[] heightBytes = BitConverter.GetBytes(bitmapData.Height);
-            bufferW[10] = widthBytes[0];
-            bufferW[11] = widthBytes[1];
-            bufferW[12] = heightBytes[0];
-            bufferW[13] = heightBytes[1];
+            // Bytes 10 to 13 carry the low 16 bits of the raw pixel X and Y, little-endian.
+            byte[] xBytes = BitConverter.GetBytes(ePoint[ePoint.Count - 1].X);
+            byte[] yBytes = BitConverter.GetBytes(ePoint[ePoint.Count - 1].Y);
+            bufferW[10] = xBytes[0];
+            bufferW[11] = xBytes[1];
+            bufferW[12] = yBytes[0];
+            bufferW[13] = yBytes[1];
             // Byte 16 holds the number of contacts in this report.
             bufferW[16] = 1;
             // In mouse mode the report is built but not sent. WriteFile sends
