@@ -78,7 +78,7 @@ namespace ObdaNor
                         // Only the first buffer[2] slots, and no more than the five a report
                         // holds (the no-pen codes 253 and 255 are larger), are examined. Slots
                         // past the reported count are decoded above but never used.
-                        for (int i = 0; i < (Convert.ToInt32(buffer[2])) && i < pen.Length; i++)
+                        for (int i = 0; i < buffer[2] && i < pen.Length; i++)
                         {
                             // Points outside the active area are dropped and do not count toward
                             // validPenCount.
@@ -108,7 +108,7 @@ namespace ObdaNor
 
                             // The cap is maxPointCount in touch mode. The mouse path below uses a
                             // fixed 5.
-                            if ((int)validPenCount >= maxPointCount)
+                            if (validPenCount >= maxPointCount)
                                 break;
                         }
 
@@ -143,7 +143,7 @@ namespace ObdaNor
 
                             warper.warp(x, y, ref tempX1, ref tempY1);
 
-                            newPenCount = Convert.ToInt32(buffer[2]);
+                            newPenCount = buffer[2];
                         }
                         else if (buffer[2] == 2)
                         {
@@ -160,7 +160,7 @@ namespace ObdaNor
                             warper.warp(x, y, ref tempX1, ref tempY1);
                             warper.warp(x2, y2, ref tempX2, ref tempY2);
 
-                            newPenCount = Convert.ToInt32(buffer[2]);
+                            newPenCount = buffer[2];
                         }
                         else if (buffer[2] == 3)
                         {
@@ -182,7 +182,7 @@ namespace ObdaNor
                             warper.warp(x2, y2, ref tempX2, ref tempY2);
                             warper.warp(x3, y3, ref tempX3, ref tempY3);
 
-                            newPenCount = Convert.ToInt32(buffer[2]);
+                            newPenCount = buffer[2];
                         }
                         else if (buffer[2] == 4)
                         {
@@ -210,7 +210,7 @@ namespace ObdaNor
                             warper.warp(x3, y3, ref tempX3, ref tempY3);
                             warper.warp(x4, y4, ref tempX4, ref tempY4);
 
-                            newPenCount = Convert.ToInt32(buffer[2]);
+                            newPenCount = buffer[2];
                         }
                         else if (buffer[2] == 5)
                         {
@@ -243,7 +243,7 @@ namespace ObdaNor
                             warper.warp(x4, y4, ref tempX4, ref tempY4);
                             warper.warp(x5, y5, ref tempX5, ref tempY5);
 
-                            newPenCount = Convert.ToInt32(buffer[2]);
+                            newPenCount = buffer[2];
                         }
 
 
@@ -356,10 +356,10 @@ namespace ObdaNor
                                     // Bytes 6 to 9 scale the position to the 0..32767 logical
                                     // range of the touch device and split it low byte first. With
                                     // screenWidth 1920, an X of 960 becomes about 16384.
-                                    FullReportBuffer[6] = (byte)((Convert.ToInt32((int)(p1LastPoint.X * (32768 / screenWidth))) & 0x00FF));
-                                    FullReportBuffer[7] = (byte)((Convert.ToInt32((int)(p1LastPoint.X * (32768 / screenWidth))) & 0xFF00) >> 8);
-                                    FullReportBuffer[8] = (byte)((Convert.ToInt32((int)(p1LastPoint.Y * (32768 / screenHeight))) & 0x00FF));
-                                    FullReportBuffer[9] = (byte)((Convert.ToInt32((int)(p1LastPoint.Y * (32768 / screenHeight))) & 0xFF00) >> 8);
+                                    FullReportBuffer[6] = (byte)((int)(p1LastPoint.X * (32768 / screenWidth)) & 0x00FF);
+                                    FullReportBuffer[7] = (byte)(((int)(p1LastPoint.X * (32768 / screenWidth)) & 0xFF00) >> 8);
+                                    FullReportBuffer[8] = (byte)((int)(p1LastPoint.Y * (32768 / screenHeight)) & 0x00FF);
+                                    FullReportBuffer[9] = (byte)(((int)(p1LastPoint.Y * (32768 / screenHeight)) & 0xFF00) >> 8);
 
                                     // Bytes 10 to 13 get the low 16 bits of the last point in
                                     // pixels, taken from BitConverter in machine byte order
@@ -390,7 +390,7 @@ namespace ObdaNor
                                 // last point, which a later release report will use.
                                 newPenCount++;
 
-                                p1LastPoint = new Point(Convert.ToInt32(ePoint1[ePoint1.Count - 1].X), Convert.ToInt32(ePoint1[ePoint1.Count - 1].Y));
+                                p1LastPoint = ePoint1[ePoint1.Count - 1];
 
                                 // Speed is worked out only if the slot was also active on the
                                 // previous frame. It is 10 times the pixel distance moved between
@@ -422,10 +422,10 @@ namespace ObdaNor
                                     FullReportBuffer[3] = 0;
                                     FullReportBuffer[4] = 4;
                                     FullReportBuffer[5] = 1;
-                                    FullReportBuffer[6] = (byte)((Convert.ToInt32((int)(p2LastPoint.X * (32768 / screenWidth))) & 0x00FF));
-                                    FullReportBuffer[7] = (byte)((Convert.ToInt32((int)(p2LastPoint.X * (32768 / screenWidth))) & 0xFF00) >> 8);
-                                    FullReportBuffer[8] = (byte)((Convert.ToInt32((int)(p2LastPoint.Y * (32768 / screenHeight))) & 0x00FF));
-                                    FullReportBuffer[9] = (byte)((Convert.ToInt32((int)(p2LastPoint.Y * (32768 / screenHeight))) & 0xFF00) >> 8);
+                                    FullReportBuffer[6] = (byte)((int)(p2LastPoint.X * (32768 / screenWidth)) & 0x00FF);
+                                    FullReportBuffer[7] = (byte)(((int)(p2LastPoint.X * (32768 / screenWidth)) & 0xFF00) >> 8);
+                                    FullReportBuffer[8] = (byte)((int)(p2LastPoint.Y * (32768 / screenHeight)) & 0x00FF);
+                                    FullReportBuffer[9] = (byte)(((int)(p2LastPoint.Y * (32768 / screenHeight)) & 0xFF00) >> 8);
 
                                     byte[] xBytes = BitConverter.GetBytes(p2LastPoint.X);
                                     byte[] yBytes = BitConverter.GetBytes(p2LastPoint.Y);
@@ -445,7 +445,7 @@ namespace ObdaNor
                             {
                                 newPenCount++;
 
-                                p2LastPoint = new Point(Convert.ToInt32(ePoint2[ePoint2.Count - 1].X), Convert.ToInt32(ePoint2[ePoint2.Count - 1].Y));
+                                p2LastPoint = ePoint2[ePoint2.Count - 1];
 
 
                                 if (ePoint2[0].X != 0 && ePoint2[0].Y != 0)
@@ -471,10 +471,10 @@ namespace ObdaNor
                                     FullReportBuffer[3] = 0;
                                     FullReportBuffer[4] = 4;
                                     FullReportBuffer[5] = 2;
-                                    FullReportBuffer[6] = (byte)((Convert.ToInt32((int)(p3LastPoint.X * (32768 / screenWidth))) & 0x00FF));
-                                    FullReportBuffer[7] = (byte)((Convert.ToInt32((int)(p3LastPoint.X * (32768 / screenWidth))) & 0xFF00) >> 8);
-                                    FullReportBuffer[8] = (byte)((Convert.ToInt32((int)(p3LastPoint.Y * (32768 / screenHeight))) & 0x00FF));
-                                    FullReportBuffer[9] = (byte)((Convert.ToInt32((int)(p3LastPoint.Y * (32768 / screenHeight))) & 0xFF00) >> 8);
+                                    FullReportBuffer[6] = (byte)((int)(p3LastPoint.X * (32768 / screenWidth)) & 0x00FF);
+                                    FullReportBuffer[7] = (byte)(((int)(p3LastPoint.X * (32768 / screenWidth)) & 0xFF00) >> 8);
+                                    FullReportBuffer[8] = (byte)((int)(p3LastPoint.Y * (32768 / screenHeight)) & 0x00FF);
+                                    FullReportBuffer[9] = (byte)(((int)(p3LastPoint.Y * (32768 / screenHeight)) & 0xFF00) >> 8);
 
                                     byte[] xBytes = BitConverter.GetBytes(p3LastPoint.X);
                                     byte[] yBytes = BitConverter.GetBytes(p3LastPoint.Y);
@@ -494,7 +494,7 @@ namespace ObdaNor
                             {
                                 newPenCount++;
 
-                                p3LastPoint = new Point(Convert.ToInt32(ePoint3[ePoint3.Count - 1].X), Convert.ToInt32(ePoint3[ePoint3.Count - 1].Y));
+                                p3LastPoint = ePoint3[ePoint3.Count - 1];
 
                                 if (ePoint3[0].X != 0 && ePoint3[0].Y != 0)
                                 {
@@ -519,10 +519,10 @@ namespace ObdaNor
                                     FullReportBuffer[3] = 0;
                                     FullReportBuffer[4] = 4;
                                     FullReportBuffer[5] = 3;
-                                    FullReportBuffer[6] = (byte)((Convert.ToInt32((int)(p4LastPoint.X * (32768 / screenWidth))) & 0x00FF));
-                                    FullReportBuffer[7] = (byte)((Convert.ToInt32((int)(p4LastPoint.X * (32768 / screenWidth))) & 0xFF00) >> 8);
-                                    FullReportBuffer[8] = (byte)((Convert.ToInt32((int)(p4LastPoint.Y * (32768 / screenHeight))) & 0x00FF));
-                                    FullReportBuffer[9] = (byte)((Convert.ToInt32((int)(p4LastPoint.Y * (32768 / screenHeight))) & 0xFF00) >> 8);
+                                    FullReportBuffer[6] = (byte)((int)(p4LastPoint.X * (32768 / screenWidth)) & 0x00FF);
+                                    FullReportBuffer[7] = (byte)(((int)(p4LastPoint.X * (32768 / screenWidth)) & 0xFF00) >> 8);
+                                    FullReportBuffer[8] = (byte)((int)(p4LastPoint.Y * (32768 / screenHeight)) & 0x00FF);
+                                    FullReportBuffer[9] = (byte)(((int)(p4LastPoint.Y * (32768 / screenHeight)) & 0xFF00) >> 8);
 
                                     byte[] xBytes = BitConverter.GetBytes(p4LastPoint.X);
                                     byte[] yBytes = BitConverter.GetBytes(p4LastPoint.Y);
@@ -542,7 +542,7 @@ namespace ObdaNor
                             {
                                 newPenCount++;
 
-                                p4LastPoint = new Point(Convert.ToInt32(ePoint4[ePoint4.Count - 1].X), Convert.ToInt32(ePoint4[ePoint4.Count - 1].Y));
+                                p4LastPoint = ePoint4[ePoint4.Count - 1];
 
                                 if (ePoint4[0].X != 0 && ePoint4[0].Y != 0)
                                 {
@@ -567,10 +567,10 @@ namespace ObdaNor
                                     FullReportBuffer[3] = 0;
                                     FullReportBuffer[4] = 4;
                                     FullReportBuffer[5] = 4;
-                                    FullReportBuffer[6] = (byte)((Convert.ToInt32((int)(p5LastPoint.X * (32768 / screenWidth))) & 0x00FF));
-                                    FullReportBuffer[7] = (byte)((Convert.ToInt32((int)(p5LastPoint.X * (32768 / screenWidth))) & 0xFF00) >> 8);
-                                    FullReportBuffer[8] = (byte)((Convert.ToInt32((int)(p5LastPoint.Y * (32768 / screenHeight))) & 0x00FF));
-                                    FullReportBuffer[9] = (byte)((Convert.ToInt32((int)(p5LastPoint.Y * (32768 / screenHeight))) & 0xFF00) >> 8);
+                                    FullReportBuffer[6] = (byte)((int)(p5LastPoint.X * (32768 / screenWidth)) & 0x00FF);
+                                    FullReportBuffer[7] = (byte)(((int)(p5LastPoint.X * (32768 / screenWidth)) & 0xFF00) >> 8);
+                                    FullReportBuffer[8] = (byte)((int)(p5LastPoint.Y * (32768 / screenHeight)) & 0x00FF);
+                                    FullReportBuffer[9] = (byte)(((int)(p5LastPoint.Y * (32768 / screenHeight)) & 0xFF00) >> 8);
 
                                     byte[] xBytes = BitConverter.GetBytes(p5LastPoint.X);
                                     byte[] yBytes = BitConverter.GetBytes(p5LastPoint.Y);
@@ -590,7 +590,7 @@ namespace ObdaNor
                             {
                                 newPenCount++;
 
-                                p5LastPoint = new Point(Convert.ToInt32(ePoint5[ePoint5.Count - 1].X), Convert.ToInt32(ePoint5[ePoint5.Count - 1].Y));
+                                p5LastPoint = ePoint5[ePoint5.Count - 1];
 
                                 if (ePoint5[0].X != 0 && ePoint5[0].Y != 0)
                                 {
@@ -672,10 +672,10 @@ namespace ObdaNor
                                     // accepted point and so on.
                                     FullReportBuffer[4] = 7;
                                     FullReportBuffer[5] = 0;
-                                    FullReportBuffer[6] = (byte)((Convert.ToInt32((int)(tempX1 * (32768 / screenWidth))) & 0x00FF));
-                                    FullReportBuffer[7] = (byte)((Convert.ToInt32((int)(tempX1 * (32768 / screenWidth))) & 0xFF00) >> 8);
-                                    FullReportBuffer[8] = (byte)((Convert.ToInt32((int)(tempY1 * (32768 / screenHeight))) & 0x00FF));
-                                    FullReportBuffer[9] = (byte)((Convert.ToInt32((int)(tempY1 * (32768 / screenHeight))) & 0xFF00) >> 8);
+                                    FullReportBuffer[6] = (byte)((int)(tempX1 * (32768 / screenWidth)) & 0x00FF);
+                                    FullReportBuffer[7] = (byte)(((int)(tempX1 * (32768 / screenWidth)) & 0xFF00) >> 8);
+                                    FullReportBuffer[8] = (byte)((int)(tempY1 * (32768 / screenHeight)) & 0x00FF);
+                                    FullReportBuffer[9] = (byte)(((int)(tempY1 * (32768 / screenHeight)) & 0xFF00) >> 8);
 
                                     // Bytes 10 to 13 repeat the pixel position, low 16 bits, as in
                                     // the release reports.
@@ -699,18 +699,18 @@ namespace ObdaNor
                                     FullReportBuffer[3] = 0;
                                     FullReportBuffer[4] = 7;
                                     FullReportBuffer[5] = 0;
-                                    FullReportBuffer[6] = (byte)((Convert.ToInt32((int)(tempX1 * (32768 / screenWidth))) & 0x00FF));
-                                    FullReportBuffer[7] = (byte)((Convert.ToInt32((int)(tempX1 * (32768 / screenWidth))) & 0xFF00) >> 8);
-                                    FullReportBuffer[8] = (byte)((Convert.ToInt32((int)(tempY1 * (32768 / screenHeight))) & 0x00FF));
-                                    FullReportBuffer[9] = (byte)((Convert.ToInt32((int)(tempY1 * (32768 / screenHeight))) & 0xFF00) >> 8);
+                                    FullReportBuffer[6] = (byte)((int)(tempX1 * (32768 / screenWidth)) & 0x00FF);
+                                    FullReportBuffer[7] = (byte)(((int)(tempX1 * (32768 / screenWidth)) & 0xFF00) >> 8);
+                                    FullReportBuffer[8] = (byte)((int)(tempY1 * (32768 / screenHeight)) & 0x00FF);
+                                    FullReportBuffer[9] = (byte)(((int)(tempY1 * (32768 / screenHeight)) & 0xFF00) >> 8);
                                     // The second contact in the same report starts at byte 10,
                                     // with state 7 and contact id 1.
                                     FullReportBuffer[10] = 7;
                                     FullReportBuffer[11] = 1;
-                                    FullReportBuffer[12] = (byte)((Convert.ToInt32((int)(tempX2 * (32768 / screenWidth))) & 0x00FF));
-                                    FullReportBuffer[13] = (byte)((Convert.ToInt32((int)(tempX2 * (32768 / screenWidth))) & 0xFF00) >> 8);
-                                    FullReportBuffer[14] = (byte)((Convert.ToInt32((int)(tempY2 * (32768 / screenHeight))) & 0x00FF));
-                                    FullReportBuffer[15] = (byte)((Convert.ToInt32((int)(tempY2 * (32768 / screenHeight))) & 0xFF00) >> 8);
+                                    FullReportBuffer[12] = (byte)((int)(tempX2 * (32768 / screenWidth)) & 0x00FF);
+                                    FullReportBuffer[13] = (byte)(((int)(tempX2 * (32768 / screenWidth)) & 0xFF00) >> 8);
+                                    FullReportBuffer[14] = (byte)((int)(tempY2 * (32768 / screenHeight)) & 0x00FF);
+                                    FullReportBuffer[15] = (byte)(((int)(tempY2 * (32768 / screenHeight)) & 0xFF00) >> 8);
                                     FullReportBuffer[16] = 2;
 
                                     if (MouseorPoint == false)
@@ -724,16 +724,16 @@ namespace ObdaNor
                                     FullReportBuffer[3] = 0;
                                     FullReportBuffer[4] = 7;
                                     FullReportBuffer[5] = 0;
-                                    FullReportBuffer[6] = (byte)((Convert.ToInt32((int)(tempX1 * (32768 / screenWidth))) & 0x00FF));
-                                    FullReportBuffer[7] = (byte)((Convert.ToInt32((int)(tempX1 * (32768 / screenWidth))) & 0xFF00) >> 8);
-                                    FullReportBuffer[8] = (byte)((Convert.ToInt32((int)(tempY1 * (32768 / screenHeight))) & 0x00FF));
-                                    FullReportBuffer[9] = (byte)((Convert.ToInt32((int)(tempY1 * (32768 / screenHeight))) & 0xFF00) >> 8);
+                                    FullReportBuffer[6] = (byte)((int)(tempX1 * (32768 / screenWidth)) & 0x00FF);
+                                    FullReportBuffer[7] = (byte)(((int)(tempX1 * (32768 / screenWidth)) & 0xFF00) >> 8);
+                                    FullReportBuffer[8] = (byte)((int)(tempY1 * (32768 / screenHeight)) & 0x00FF);
+                                    FullReportBuffer[9] = (byte)(((int)(tempY1 * (32768 / screenHeight)) & 0xFF00) >> 8);
                                     FullReportBuffer[10] = 7;
                                     FullReportBuffer[11] = 1;
-                                    FullReportBuffer[12] = (byte)((Convert.ToInt32((int)(tempX2 * (32768 / screenWidth))) & 0x00FF));
-                                    FullReportBuffer[13] = (byte)((Convert.ToInt32((int)(tempX2 * (32768 / screenWidth))) & 0xFF00) >> 8);
-                                    FullReportBuffer[14] = (byte)((Convert.ToInt32((int)(tempY2 * (32768 / screenHeight))) & 0x00FF));
-                                    FullReportBuffer[15] = (byte)((Convert.ToInt32((int)(tempY2 * (32768 / screenHeight))) & 0xFF00) >> 8);
+                                    FullReportBuffer[12] = (byte)((int)(tempX2 * (32768 / screenWidth)) & 0x00FF);
+                                    FullReportBuffer[13] = (byte)(((int)(tempX2 * (32768 / screenWidth)) & 0xFF00) >> 8);
+                                    FullReportBuffer[14] = (byte)((int)(tempY2 * (32768 / screenHeight)) & 0x00FF);
+                                    FullReportBuffer[15] = (byte)(((int)(tempY2 * (32768 / screenHeight)) & 0xFF00) >> 8);
                                     FullReportBuffer[16] = 2;
 
                                     if (MouseorPoint == false)
@@ -748,10 +748,10 @@ namespace ObdaNor
                                     FullReportBuffer[3] = 0;
                                     FullReportBuffer[4] = 7;
                                     FullReportBuffer[5] = 2;
-                                    FullReportBuffer[6] = (byte)((Convert.ToInt32((int)(tempX3 * (32768 / screenWidth))) & 0x00FF));
-                                    FullReportBuffer[7] = (byte)((Convert.ToInt32((int)(tempX3 * (32768 / screenWidth))) & 0xFF00) >> 8);
-                                    FullReportBuffer[8] = (byte)((Convert.ToInt32((int)(tempY3 * (32768 / screenHeight))) & 0x00FF));
-                                    FullReportBuffer[9] = (byte)((Convert.ToInt32((int)(tempY3 * (32768 / screenHeight))) & 0xFF00) >> 8);
+                                    FullReportBuffer[6] = (byte)((int)(tempX3 * (32768 / screenWidth)) & 0x00FF);
+                                    FullReportBuffer[7] = (byte)(((int)(tempX3 * (32768 / screenWidth)) & 0xFF00) >> 8);
+                                    FullReportBuffer[8] = (byte)((int)(tempY3 * (32768 / screenHeight)) & 0x00FF);
+                                    FullReportBuffer[9] = (byte)(((int)(tempY3 * (32768 / screenHeight)) & 0xFF00) >> 8);
                                     FullReportBuffer[16] = 1;
 
                                     if (MouseorPoint == false)
@@ -765,16 +765,16 @@ namespace ObdaNor
                                     FullReportBuffer[3] = 0;
                                     FullReportBuffer[4] = 7;
                                     FullReportBuffer[5] = 0;
-                                    FullReportBuffer[6] = (byte)((Convert.ToInt32((int)(tempX1 * (32768 / screenWidth))) & 0x00FF));
-                                    FullReportBuffer[7] = (byte)((Convert.ToInt32((int)(tempX1 * (32768 / screenWidth))) & 0xFF00) >> 8);
-                                    FullReportBuffer[8] = (byte)((Convert.ToInt32((int)(tempY1 * (32768 / screenHeight))) & 0x00FF));
-                                    FullReportBuffer[9] = (byte)((Convert.ToInt32((int)(tempY1 * (32768 / screenHeight))) & 0xFF00) >> 8);
+                                    FullReportBuffer[6] = (byte)((int)(tempX1 * (32768 / screenWidth)) & 0x00FF);
+                                    FullReportBuffer[7] = (byte)(((int)(tempX1 * (32768 / screenWidth)) & 0xFF00) >> 8);
+                                    FullReportBuffer[8] = (byte)((int)(tempY1 * (32768 / screenHeight)) & 0x00FF);
+                                    FullReportBuffer[9] = (byte)(((int)(tempY1 * (32768 / screenHeight)) & 0xFF00) >> 8);
                                     FullReportBuffer[10] = 7;
                                     FullReportBuffer[11] = 1;
-                                    FullReportBuffer[12] = (byte)((Convert.ToInt32((int)(tempX2 * (32768 / screenWidth))) & 0x00FF));
-                                    FullReportBuffer[13] = (byte)((Convert.ToInt32((int)(tempX2 * (32768 / screenWidth))) & 0xFF00) >> 8);
-                                    FullReportBuffer[14] = (byte)((Convert.ToInt32((int)(tempY2 * (32768 / screenHeight))) & 0x00FF));
-                                    FullReportBuffer[15] = (byte)((Convert.ToInt32((int)(tempY2 * (32768 / screenHeight))) & 0xFF00) >> 8);
+                                    FullReportBuffer[12] = (byte)((int)(tempX2 * (32768 / screenWidth)) & 0x00FF);
+                                    FullReportBuffer[13] = (byte)(((int)(tempX2 * (32768 / screenWidth)) & 0xFF00) >> 8);
+                                    FullReportBuffer[14] = (byte)((int)(tempY2 * (32768 / screenHeight)) & 0x00FF);
+                                    FullReportBuffer[15] = (byte)(((int)(tempY2 * (32768 / screenHeight)) & 0xFF00) >> 8);
                                     FullReportBuffer[16] = 2;
 
                                     if (MouseorPoint == false)
@@ -786,16 +786,16 @@ namespace ObdaNor
                                     FullReportBuffer[3] = 0;
                                     FullReportBuffer[4] = 7;
                                     FullReportBuffer[5] = 2;
-                                    FullReportBuffer[6] = (byte)((Convert.ToInt32((int)(tempX3 * (32768 / screenWidth))) & 0x00FF));
-                                    FullReportBuffer[7] = (byte)((Convert.ToInt32((int)(tempX3 * (32768 / screenWidth))) & 0xFF00) >> 8);
-                                    FullReportBuffer[8] = (byte)((Convert.ToInt32((int)(tempY3 * (32768 / screenHeight))) & 0x00FF));
-                                    FullReportBuffer[9] = (byte)((Convert.ToInt32((int)(tempY3 * (32768 / screenHeight))) & 0xFF00) >> 8);
+                                    FullReportBuffer[6] = (byte)((int)(tempX3 * (32768 / screenWidth)) & 0x00FF);
+                                    FullReportBuffer[7] = (byte)(((int)(tempX3 * (32768 / screenWidth)) & 0xFF00) >> 8);
+                                    FullReportBuffer[8] = (byte)((int)(tempY3 * (32768 / screenHeight)) & 0x00FF);
+                                    FullReportBuffer[9] = (byte)(((int)(tempY3 * (32768 / screenHeight)) & 0xFF00) >> 8);
                                     FullReportBuffer[10] = 7;
                                     FullReportBuffer[11] = 3;
-                                    FullReportBuffer[12] = (byte)((Convert.ToInt32((int)(tempX4 * (32768 / screenWidth))) & 0x00FF));
-                                    FullReportBuffer[13] = (byte)((Convert.ToInt32((int)(tempX4 * (32768 / screenWidth))) & 0xFF00) >> 8);
-                                    FullReportBuffer[14] = (byte)((Convert.ToInt32((int)(tempY4 * (32768 / screenHeight))) & 0x00FF));
-                                    FullReportBuffer[15] = (byte)((Convert.ToInt32((int)(tempY4 * (32768 / screenHeight))) & 0xFF00) >> 8);
+                                    FullReportBuffer[12] = (byte)((int)(tempX4 * (32768 / screenWidth)) & 0x00FF);
+                                    FullReportBuffer[13] = (byte)(((int)(tempX4 * (32768 / screenWidth)) & 0xFF00) >> 8);
+                                    FullReportBuffer[14] = (byte)((int)(tempY4 * (32768 / screenHeight)) & 0x00FF);
+                                    FullReportBuffer[15] = (byte)(((int)(tempY4 * (32768 / screenHeight)) & 0xFF00) >> 8);
                                     FullReportBuffer[16] = 2;
 
                                     if (MouseorPoint == false)
@@ -809,16 +809,16 @@ namespace ObdaNor
                                     FullReportBuffer[3] = 0;
                                     FullReportBuffer[4] = 7;
                                     FullReportBuffer[5] = 0;
-                                    FullReportBuffer[6] = (byte)((Convert.ToInt32((int)(tempX1 * (32768 / screenWidth))) & 0x00FF));
-                                    FullReportBuffer[7] = (byte)((Convert.ToInt32((int)(tempX1 * (32768 / screenWidth))) & 0xFF00) >> 8);
-                                    FullReportBuffer[8] = (byte)((Convert.ToInt32((int)(tempY1 * (32768 / screenHeight))) & 0x00FF));
-                                    FullReportBuffer[9] = (byte)((Convert.ToInt32((int)(tempY1 * (32768 / screenHeight))) & 0xFF00) >> 8);
+                                    FullReportBuffer[6] = (byte)((int)(tempX1 * (32768 / screenWidth)) & 0x00FF);
+                                    FullReportBuffer[7] = (byte)(((int)(tempX1 * (32768 / screenWidth)) & 0xFF00) >> 8);
+                                    FullReportBuffer[8] = (byte)((int)(tempY1 * (32768 / screenHeight)) & 0x00FF);
+                                    FullReportBuffer[9] = (byte)(((int)(tempY1 * (32768 / screenHeight)) & 0xFF00) >> 8);
                                     FullReportBuffer[10] = 7;
                                     FullReportBuffer[11] = 1;
-                                    FullReportBuffer[12] = (byte)((Convert.ToInt32((int)(tempX2 * (32768 / screenWidth))) & 0x00FF));
-                                    FullReportBuffer[13] = (byte)((Convert.ToInt32((int)(tempX2 * (32768 / screenWidth))) & 0xFF00) >> 8);
-                                    FullReportBuffer[14] = (byte)((Convert.ToInt32((int)(tempY2 * (32768 / screenHeight))) & 0x00FF));
-                                    FullReportBuffer[15] = (byte)((Convert.ToInt32((int)(tempY2 * (32768 / screenHeight))) & 0xFF00) >> 8);
+                                    FullReportBuffer[12] = (byte)((int)(tempX2 * (32768 / screenWidth)) & 0x00FF);
+                                    FullReportBuffer[13] = (byte)(((int)(tempX2 * (32768 / screenWidth)) & 0xFF00) >> 8);
+                                    FullReportBuffer[14] = (byte)((int)(tempY2 * (32768 / screenHeight)) & 0x00FF);
+                                    FullReportBuffer[15] = (byte)(((int)(tempY2 * (32768 / screenHeight)) & 0xFF00) >> 8);
                                     FullReportBuffer[16] = 2;
 
                                     if (MouseorPoint == false)
@@ -830,16 +830,16 @@ namespace ObdaNor
                                     FullReportBuffer[3] = 0;
                                     FullReportBuffer[4] = 7;
                                     FullReportBuffer[5] = 2;
-                                    FullReportBuffer[6] = (byte)((Convert.ToInt32((int)(tempX3 * (32768 / screenWidth))) & 0x00FF));
-                                    FullReportBuffer[7] = (byte)((Convert.ToInt32((int)(tempX3 * (32768 / screenWidth))) & 0xFF00) >> 8);
-                                    FullReportBuffer[8] = (byte)((Convert.ToInt32((int)(tempY3 * (32768 / screenHeight))) & 0x00FF));
-                                    FullReportBuffer[9] = (byte)((Convert.ToInt32((int)(tempY3 * (32768 / screenHeight))) & 0xFF00) >> 8);
+                                    FullReportBuffer[6] = (byte)((int)(tempX3 * (32768 / screenWidth)) & 0x00FF);
+                                    FullReportBuffer[7] = (byte)(((int)(tempX3 * (32768 / screenWidth)) & 0xFF00) >> 8);
+                                    FullReportBuffer[8] = (byte)((int)(tempY3 * (32768 / screenHeight)) & 0x00FF);
+                                    FullReportBuffer[9] = (byte)(((int)(tempY3 * (32768 / screenHeight)) & 0xFF00) >> 8);
                                     FullReportBuffer[10] = 7;
                                     FullReportBuffer[11] = 3;
-                                    FullReportBuffer[12] = (byte)((Convert.ToInt32((int)(tempX4 * (32768 / screenWidth))) & 0x00FF));
-                                    FullReportBuffer[13] = (byte)((Convert.ToInt32((int)(tempX4 * (32768 / screenWidth))) & 0xFF00) >> 8);
-                                    FullReportBuffer[14] = (byte)((Convert.ToInt32((int)(tempY4 * (32768 / screenHeight))) & 0x00FF));
-                                    FullReportBuffer[15] = (byte)((Convert.ToInt32((int)(tempY4 * (32768 / screenHeight))) & 0xFF00) >> 8);
+                                    FullReportBuffer[12] = (byte)((int)(tempX4 * (32768 / screenWidth)) & 0x00FF);
+                                    FullReportBuffer[13] = (byte)(((int)(tempX4 * (32768 / screenWidth)) & 0xFF00) >> 8);
+                                    FullReportBuffer[14] = (byte)((int)(tempY4 * (32768 / screenHeight)) & 0x00FF);
+                                    FullReportBuffer[15] = (byte)(((int)(tempY4 * (32768 / screenHeight)) & 0xFF00) >> 8);
                                     FullReportBuffer[16] = 2;
 
                                     if (MouseorPoint == false)
@@ -851,10 +851,10 @@ namespace ObdaNor
                                     FullReportBuffer[3] = 0;
                                     FullReportBuffer[4] = 7;
                                     FullReportBuffer[5] = 4;
-                                    FullReportBuffer[6] = (byte)((Convert.ToInt32((int)(tempX5 * (32768 / screenWidth))) & 0x00FF));
-                                    FullReportBuffer[7] = (byte)((Convert.ToInt32((int)(tempX5 * (32768 / screenWidth))) & 0xFF00) >> 8);
-                                    FullReportBuffer[8] = (byte)((Convert.ToInt32((int)(tempY5 * (32768 / screenHeight))) & 0x00FF));
-                                    FullReportBuffer[9] = (byte)((Convert.ToInt32((int)(tempY5 * (32768 / screenHeight))) & 0xFF00) >> 8);
+                                    FullReportBuffer[6] = (byte)((int)(tempX5 * (32768 / screenWidth)) & 0x00FF);
+                                    FullReportBuffer[7] = (byte)(((int)(tempX5 * (32768 / screenWidth)) & 0xFF00) >> 8);
+                                    FullReportBuffer[8] = (byte)((int)(tempY5 * (32768 / screenHeight)) & 0x00FF);
+                                    FullReportBuffer[9] = (byte)(((int)(tempY5 * (32768 / screenHeight)) & 0xFF00) >> 8);
                                     FullReportBuffer[16] = 1;
 
                                     if (MouseorPoint == false)
@@ -1301,10 +1301,10 @@ namespace ObdaNor
                         FullReportBuffer[3] = 0;
                         FullReportBuffer[4] = 4;
                         FullReportBuffer[5] = 0;
-                        FullReportBuffer[6] = (byte)((Convert.ToInt32((int)(p1LastPoint.X * (32768 / screenWidth))) & 0x00FF));
-                        FullReportBuffer[7] = (byte)((Convert.ToInt32((int)(p1LastPoint.X * (32768 / screenWidth))) & 0xFF00) >> 8);
-                        FullReportBuffer[8] = (byte)((Convert.ToInt32((int)(p1LastPoint.Y * (32768 / screenHeight))) & 0x00FF));
-                        FullReportBuffer[9] = (byte)((Convert.ToInt32((int)(p1LastPoint.Y * (32768 / screenHeight))) & 0xFF00) >> 8);
+                        FullReportBuffer[6] = (byte)((int)(p1LastPoint.X * (32768 / screenWidth)) & 0x00FF);
+                        FullReportBuffer[7] = (byte)(((int)(p1LastPoint.X * (32768 / screenWidth)) & 0xFF00) >> 8);
+                        FullReportBuffer[8] = (byte)((int)(p1LastPoint.Y * (32768 / screenHeight)) & 0x00FF);
+                        FullReportBuffer[9] = (byte)(((int)(p1LastPoint.Y * (32768 / screenHeight)) & 0xFF00) >> 8);
                         FullReportBuffer[16] = 1;
 
                         if (MouseorPoint == false)
@@ -1319,10 +1319,10 @@ namespace ObdaNor
                         FullReportBuffer[3] = 0;
                         FullReportBuffer[4] = 4;
                         FullReportBuffer[5] = 1;
-                        FullReportBuffer[6] = (byte)((Convert.ToInt32((int)(p2LastPoint.X * (32768 / screenWidth))) & 0x00FF));
-                        FullReportBuffer[7] = (byte)((Convert.ToInt32((int)(p2LastPoint.X * (32768 / screenWidth))) & 0xFF00) >> 8);
-                        FullReportBuffer[8] = (byte)((Convert.ToInt32((int)(p2LastPoint.Y * (32768 / screenHeight))) & 0x00FF));
-                        FullReportBuffer[9] = (byte)((Convert.ToInt32((int)(p2LastPoint.Y * (32768 / screenHeight))) & 0xFF00) >> 8);
+                        FullReportBuffer[6] = (byte)((int)(p2LastPoint.X * (32768 / screenWidth)) & 0x00FF);
+                        FullReportBuffer[7] = (byte)(((int)(p2LastPoint.X * (32768 / screenWidth)) & 0xFF00) >> 8);
+                        FullReportBuffer[8] = (byte)((int)(p2LastPoint.Y * (32768 / screenHeight)) & 0x00FF);
+                        FullReportBuffer[9] = (byte)(((int)(p2LastPoint.Y * (32768 / screenHeight)) & 0xFF00) >> 8);
                         FullReportBuffer[16] = 1;
 
                         if (MouseorPoint == false)
@@ -1337,10 +1337,10 @@ namespace ObdaNor
                         FullReportBuffer[3] = 0;
                         FullReportBuffer[4] = 4;
                         FullReportBuffer[5] = 2;
-                        FullReportBuffer[6] = (byte)((Convert.ToInt32((int)(p3LastPoint.X * (32768 / screenWidth))) & 0x00FF));
-                        FullReportBuffer[7] = (byte)((Convert.ToInt32((int)(p3LastPoint.X * (32768 / screenWidth))) & 0xFF00) >> 8);
-                        FullReportBuffer[8] = (byte)((Convert.ToInt32((int)(p3LastPoint.Y * (32768 / screenHeight))) & 0x00FF));
-                        FullReportBuffer[9] = (byte)((Convert.ToInt32((int)(p3LastPoint.Y * (32768 / screenHeight))) & 0xFF00) >> 8);
+                        FullReportBuffer[6] = (byte)((int)(p3LastPoint.X * (32768 / screenWidth)) & 0x00FF);
+                        FullReportBuffer[7] = (byte)(((int)(p3LastPoint.X * (32768 / screenWidth)) & 0xFF00) >> 8);
+                        FullReportBuffer[8] = (byte)((int)(p3LastPoint.Y * (32768 / screenHeight)) & 0x00FF);
+                        FullReportBuffer[9] = (byte)(((int)(p3LastPoint.Y * (32768 / screenHeight)) & 0xFF00) >> 8);
                         FullReportBuffer[16] = 1;
 
                         if (MouseorPoint == false)
@@ -1355,10 +1355,10 @@ namespace ObdaNor
                         FullReportBuffer[3] = 0;
                         FullReportBuffer[4] = 4;
                         FullReportBuffer[5] = 3;
-                        FullReportBuffer[6] = (byte)((Convert.ToInt32((int)(p4LastPoint.X * (32768 / screenWidth))) & 0x00FF));
-                        FullReportBuffer[7] = (byte)((Convert.ToInt32((int)(p4LastPoint.X * (32768 / screenWidth))) & 0xFF00) >> 8);
-                        FullReportBuffer[8] = (byte)((Convert.ToInt32((int)(p4LastPoint.Y * (32768 / screenHeight))) & 0x00FF));
-                        FullReportBuffer[9] = (byte)((Convert.ToInt32((int)(p4LastPoint.Y * (32768 / screenHeight))) & 0xFF00) >> 8);
+                        FullReportBuffer[6] = (byte)((int)(p4LastPoint.X * (32768 / screenWidth)) & 0x00FF);
+                        FullReportBuffer[7] = (byte)(((int)(p4LastPoint.X * (32768 / screenWidth)) & 0xFF00) >> 8);
+                        FullReportBuffer[8] = (byte)((int)(p4LastPoint.Y * (32768 / screenHeight)) & 0x00FF);
+                        FullReportBuffer[9] = (byte)(((int)(p4LastPoint.Y * (32768 / screenHeight)) & 0xFF00) >> 8);
                         FullReportBuffer[16] = 1;
 
                         if (MouseorPoint == false)
@@ -1372,10 +1372,10 @@ namespace ObdaNor
                         FullReportBuffer[3] = 0;
                         FullReportBuffer[4] = 4;
                         FullReportBuffer[5] = 4;
-                        FullReportBuffer[6] = (byte)((Convert.ToInt32((int)(p5LastPoint.X * (32768 / screenWidth))) & 0x00FF));
-                        FullReportBuffer[7] = (byte)((Convert.ToInt32((int)(p5LastPoint.X * (32768 / screenWidth))) & 0xFF00) >> 8);
-                        FullReportBuffer[8] = (byte)((Convert.ToInt32((int)(p5LastPoint.Y * (32768 / screenHeight))) & 0x00FF));
-                        FullReportBuffer[9] = (byte)((Convert.ToInt32((int)(p5LastPoint.Y * (32768 / screenHeight))) & 0xFF00) >> 8);
+                        FullReportBuffer[6] = (byte)((int)(p5LastPoint.X * (32768 / screenWidth)) & 0x00FF);
+                        FullReportBuffer[7] = (byte)(((int)(p5LastPoint.X * (32768 / screenWidth)) & 0xFF00) >> 8);
+                        FullReportBuffer[8] = (byte)((int)(p5LastPoint.Y * (32768 / screenHeight)) & 0x00FF);
+                        FullReportBuffer[9] = (byte)(((int)(p5LastPoint.Y * (32768 / screenHeight)) & 0xFF00) >> 8);
                         FullReportBuffer[16] = 1;
 
                         if (MouseorPoint == false)
@@ -1433,7 +1433,7 @@ namespace ObdaNor
 
                         // Unlike the touch path, this has no distance filter, and the cap is fixed
                         // at five points.
-                        for (int i = 0; i < (Convert.ToInt32(buffer[2])) && i < pen.Length; i++)
+                        for (int i = 0; i < buffer[2] && i < pen.Length; i++)
                         {
                             if (checkPointInArea(pen[i].X, pen[i].Y))
                             {
@@ -1494,7 +1494,7 @@ namespace ObdaNor
                             tempY1 = y;
 
                             warper.warp(x, y, ref tempX1, ref tempY1);
-                            newPenCount = Convert.ToInt32(buffer[2]);
+                            newPenCount = buffer[2];
                         }
                         else if (buffer[2] == 2)
                         {
@@ -1511,7 +1511,7 @@ namespace ObdaNor
                             warper.warp(x, y, ref tempX1, ref tempY1);
                             warper.warp(x2, y2, ref tempX2, ref tempY2);
 
-                            newPenCount = Convert.ToInt32(buffer[2]);
+                            newPenCount = buffer[2];
                         }
                         else if (buffer[2] == 3)
                         {
@@ -1533,7 +1533,7 @@ namespace ObdaNor
                             warper.warp(x2, y2, ref tempX2, ref tempY2);
                             warper.warp(x3, y3, ref tempX3, ref tempY3);
 
-                            newPenCount = Convert.ToInt32(buffer[2]);
+                            newPenCount = buffer[2];
                         }
                         else if (buffer[2] == 4)
                         {
@@ -1560,7 +1560,7 @@ namespace ObdaNor
                             warper.warp(x3, y3, ref tempX3, ref tempY3);
                             warper.warp(x4, y4, ref tempX4, ref tempY4);
 
-                            newPenCount = Convert.ToInt32(buffer[2]);
+                            newPenCount = buffer[2];
                         }
                         else if (buffer[2] == 5)
                         {
@@ -1592,13 +1592,13 @@ namespace ObdaNor
                             warper.warp(x4, y4, ref tempX4, ref tempY4);
                             warper.warp(x5, y5, ref tempX5, ref tempY5);
 
-                            newPenCount = Convert.ToInt32(buffer[2]);
+                            newPenCount = buffer[2];
                         }
 
                         // The debug line holds byte 1, the filtered count, and the warped
                         // positions of pens 1 and 2.
-                        s += (Convert.ToInt32(buffer[1]) & 0x00FF).ToString() + "                 ";
-                        s += (Convert.ToInt32(buffer[2]) & 0x00FF).ToString() + "                 ";
+                        s += buffer[1].ToString() + "                 ";
+                        s += buffer[2].ToString() + "                 ";
                         s += ((int)tempX1).ToString() + "         ";
                         s += ((int)tempY1).ToString() + "   ";
                         if (buffer[2] >= 2)

@@ -149,11 +149,11 @@ namespace ObdaNor
             double minDistance3 = -1.0;
             double minDistance4 = -1.0;
             double minDistance5 = -1.0;
-            double nearestIndex1 = -1.0;
-            double nearestIndex2 = -1.0;
-            double nearestIndex3 = -1.0;
-            double nearestIndex4 = -1.0;
-            double nearestIndex5 = -1.0;
+            int nearestIndex1 = -1;
+            int nearestIndex2 = -1;
+            int nearestIndex3 = -1;
+            int nearestIndex4 = -1;
+            int nearestIndex5 = -1;
             Point nearestPoint1 = default(Point);
             Point nearestPoint2 = default(Point);
             Point nearestPoint3 = default(Point);
@@ -180,8 +180,8 @@ namespace ObdaNor
                 }
                 if (minDistance1 < oldspeed1)
                 {
-                    matchCounts[Convert.ToInt32(nearestIndex1)]++;
-                    nearestPoint1 = checkDisPoints[Convert.ToInt32(nearestIndex1)];
+                    matchCounts[nearestIndex1]++;
+                    nearestPoint1 = checkDisPoints[nearestIndex1];
                 }
             }
             if (oldPen2Use && checkDisPoints.Count > 0)
@@ -198,8 +198,8 @@ namespace ObdaNor
                 }
                 if (minDistance2 < oldspeed2)
                 {
-                    matchCounts[Convert.ToInt32(nearestIndex2)]++;
-                    nearestPoint2 = checkDisPoints[Convert.ToInt32(nearestIndex2)];
+                    matchCounts[nearestIndex2]++;
+                    nearestPoint2 = checkDisPoints[nearestIndex2];
                 }
             }
             if (oldPen3Use && checkDisPoints.Count > 0)
@@ -216,8 +216,8 @@ namespace ObdaNor
                 }
                 if (minDistance3 < oldspeed3)
                 {
-                    matchCounts[Convert.ToInt32(nearestIndex3)]++;
-                    nearestPoint3 = checkDisPoints[Convert.ToInt32(nearestIndex3)];
+                    matchCounts[nearestIndex3]++;
+                    nearestPoint3 = checkDisPoints[nearestIndex3];
                 }
             }
             if (oldPen4Use && checkDisPoints.Count > 0)
@@ -234,8 +234,8 @@ namespace ObdaNor
                 }
                 if (minDistance4 < oldspeed4)
                 {
-                    matchCounts[Convert.ToInt32(nearestIndex4)]++;
-                    nearestPoint4 = checkDisPoints[Convert.ToInt32(nearestIndex4)];
+                    matchCounts[nearestIndex4]++;
+                    nearestPoint4 = checkDisPoints[nearestIndex4];
                 }
             }
             if (oldPen5Use && checkDisPoints.Count > 0)
@@ -252,8 +252,8 @@ namespace ObdaNor
                 }
                 if (minDistance5 < oldspeed5)
                 {
-                    matchCounts[Convert.ToInt32(nearestIndex5)]++;
-                    nearestPoint5 = checkDisPoints[Convert.ToInt32(nearestIndex5)];
+                    matchCounts[nearestIndex5]++;
+                    nearestPoint5 = checkDisPoints[nearestIndex5];
                 }
             }
             // Phase 2: only points claimed by two or more pens are settled here, and the claiming
@@ -266,42 +266,42 @@ namespace ObdaNor
                     continue;
                 }
                 double[] distances = new double[matchCounts[n]];
-                double[] penIds = new double[matchCounts[n]];
+                int[] penIds = new int[matchCounts[n]];
                 int count = 0;
                 if (nearestIndex1 == n && minDistance1 < oldspeed1)
                 {
                     distances[count] = minDistance1;
-                    penIds[count] = 1.0;
+                    penIds[count] = 1;
                     count++;
                 }
                 if (nearestIndex2 == n && minDistance2 < oldspeed2)
                 {
                     distances[count] = minDistance2;
-                    penIds[count] = 2.0;
+                    penIds[count] = 2;
                     count++;
                 }
                 if (nearestIndex3 == n && minDistance3 < oldspeed3)
                 {
                     distances[count] = minDistance3;
-                    penIds[count] = 3.0;
+                    penIds[count] = 3;
                     count++;
                 }
                 if (nearestIndex4 == n && minDistance4 < oldspeed4)
                 {
                     distances[count] = minDistance4;
-                    penIds[count] = 4.0;
+                    penIds[count] = 4;
                     count++;
                 }
                 if (nearestIndex5 == n && minDistance5 < oldspeed5)
                 {
                     distances[count] = minDistance5;
-                    penIds[count] = 5.0;
+                    penIds[count] = 5;
                     count++;
                 }
-                // Sorting distances with penIds as keys moves the closest pen's id to index 0. If
-                // distances tie, the order of the tied pens is not defined.
+                // Sorting by distance, with penIds carried along, puts the closest pen's id at
+                // index 0. If distances tie, the order of the tied pens is not defined.
                 Array.Sort(distances, penIds);
-                if (penIds[0] == 1.0)
+                if (penIds[0] == 1)
                 {
                     ePoint1.Add(nearestPoint1);
                     // Remove deletes the first Point equal by value, so if two points have
@@ -309,25 +309,25 @@ namespace ObdaNor
                     checkDisPoints.Remove(nearestPoint1);
                     pen1Use = true;
                 }
-                else if (penIds[0] == 2.0)
+                else if (penIds[0] == 2)
                 {
                     ePoint2.Add(nearestPoint2);
                     checkDisPoints.Remove(nearestPoint2);
                     pen2Use = true;
                 }
-                else if (penIds[0] == 3.0)
+                else if (penIds[0] == 3)
                 {
                     ePoint3.Add(nearestPoint3);
                     checkDisPoints.Remove(nearestPoint3);
                     pen3Use = true;
                 }
-                else if (penIds[0] == 4.0)
+                else if (penIds[0] == 4)
                 {
                     ePoint4.Add(nearestPoint4);
                     checkDisPoints.Remove(nearestPoint4);
                     pen4Use = true;
                 }
-                else if (penIds[0] == 5.0)
+                else if (penIds[0] == 5)
                 {
                     ePoint5.Add(nearestPoint5);
                     checkDisPoints.Remove(nearestPoint5);
@@ -523,10 +523,10 @@ namespace ObdaNor
             // Pixel coordinates are scaled to a 0..32768 range. For example, X = 960 on a
             // 1920-pixel-wide screen gives 16384, which is written as byte 6 = 0x00 and byte 7 =
             // 0x40.
-            bufferW[6] = (byte)(decimal.ToInt32((int)(ePoint[ePoint.Count - 1].X * (32768f / screenWidth))) & 0xFF);
-            bufferW[7] = Convert.ToByte((decimal.ToInt32((int)(ePoint[ePoint.Count - 1].X * (32768f / screenWidth))) & 0xFF00) >> 8);
-            bufferW[8] = (byte)(decimal.ToInt32((int)(ePoint[ePoint.Count - 1].Y * (32768f / screenHeight))) & 0xFF);
-            bufferW[9] = Convert.ToByte((decimal.ToInt32((int)(ePoint[ePoint.Count - 1].Y * (32768f / screenHeight))) & 0xFF00) >> 8);
+            bufferW[6] = (byte)((int)(ePoint[ePoint.Count - 1].X * (32768f / screenWidth)) & 0xFF);
+            bufferW[7] = (byte)(((int)(ePoint[ePoint.Count - 1].X * (32768f / screenWidth)) & 0xFF00) >> 8);
+            bufferW[8] = (byte)((int)(ePoint[ePoint.Count - 1].Y * (32768f / screenHeight)) & 0xFF);
+            bufferW[9] = (byte)(((int)(ePoint[ePoint.Count - 1].Y * (32768f / screenHeight)) & 0xFF00) >> 8);
             // Bytes 10 to 13 carry the low 16 bits of the raw pixel X and Y, little-endian.
             byte[] xBytes = BitConverter.GetBytes(ePoint[ePoint.Count - 1].X);
             byte[] yBytes = BitConverter.GetBytes(ePoint[ePoint.Count - 1].Y);
@@ -598,16 +598,16 @@ namespace ObdaNor
             bufferW[3] = 0;
             bufferW[4] = 7;
             bufferW[5] = penId1;
-            bufferW[6] = (byte)(decimal.ToInt32((int)(ePoint1[ePoint1.Count - 1].X * (32768f / screenWidth))) & 0xFF);
-            bufferW[7] = Convert.ToByte((decimal.ToInt32((int)(ePoint1[ePoint1.Count - 1].X * (32768f / screenWidth))) & 0xFF00) >> 8);
-            bufferW[8] = (byte)(decimal.ToInt32((int)(ePoint1[ePoint1.Count - 1].Y * (32768f / screenHeight))) & 0xFF);
-            bufferW[9] = Convert.ToByte((decimal.ToInt32((int)(ePoint1[ePoint1.Count - 1].Y * (32768f / screenHeight))) & 0xFF00) >> 8);
+            bufferW[6] = (byte)((int)(ePoint1[ePoint1.Count - 1].X * (32768f / screenWidth)) & 0xFF);
+            bufferW[7] = (byte)(((int)(ePoint1[ePoint1.Count - 1].X * (32768f / screenWidth)) & 0xFF00) >> 8);
+            bufferW[8] = (byte)((int)(ePoint1[ePoint1.Count - 1].Y * (32768f / screenHeight)) & 0xFF);
+            bufferW[9] = (byte)(((int)(ePoint1[ePoint1.Count - 1].Y * (32768f / screenHeight)) & 0xFF00) >> 8);
             bufferW[10] = 7;
             bufferW[11] = penId2;
-            bufferW[12] = (byte)(decimal.ToInt32((int)(ePoint2[ePoint2.Count - 1].X * (32768f / screenWidth))) & 0xFF);
-            bufferW[13] = Convert.ToByte((decimal.ToInt32((int)(ePoint2[ePoint2.Count - 1].X * (32768f / screenWidth))) & 0xFF00) >> 8);
-            bufferW[14] = (byte)(decimal.ToInt32((int)(ePoint2[ePoint2.Count - 1].Y * (32768f / screenHeight))) & 0xFF);
-            bufferW[15] = Convert.ToByte((decimal.ToInt32((int)(ePoint2[ePoint2.Count - 1].Y * (32768f / screenHeight))) & 0xFF00) >> 8);
+            bufferW[12] = (byte)((int)(ePoint2[ePoint2.Count - 1].X * (32768f / screenWidth)) & 0xFF);
+            bufferW[13] = (byte)(((int)(ePoint2[ePoint2.Count - 1].X * (32768f / screenWidth)) & 0xFF00) >> 8);
+            bufferW[14] = (byte)((int)(ePoint2[ePoint2.Count - 1].Y * (32768f / screenHeight)) & 0xFF);
+            bufferW[15] = (byte)(((int)(ePoint2[ePoint2.Count - 1].Y * (32768f / screenHeight)) & 0xFF00) >> 8);
             bufferW[16] = 2;
             if (!MouseorPoint)
             {
