@@ -36,7 +36,7 @@ namespace ObdaNor
                 inputs[0].mi.mouseData = 0;
                 inputs[0].mi.dwFlags = 0x0008; /* right button down */
                 inputs[0].mi.time = 0;
-                inputs[0].mi.dwExtraInfo = (IntPtr)0;
+                inputs[0].mi.dwExtraInfo = IntPtr.Zero;
                 inputs[1] = new INPUT();
                 inputs[1].type = 0; /* INPUT_MOUSE */
                 inputs[1].mi.dx = 0;
@@ -44,7 +44,7 @@ namespace ObdaNor
                 inputs[1].mi.mouseData = 0;
                 inputs[1].mi.dwFlags = 0x0010; /* right button up */
                 inputs[1].mi.time = 0;
-                inputs[1].mi.dwExtraInfo = (IntPtr)0;
+                inputs[1].mi.dwExtraInfo = IntPtr.Zero;
                 // A right-button down and up are sent as one batch, so the click cannot be split
                 // by other input. The size passed is the size of one INPUT, as SendInput expects.
                 Win32Api.SendInput(2, inputs, Marshal.SizeOf(inputs[0]));
@@ -470,7 +470,7 @@ namespace ObdaNor
 
             // The denominator is the sensor area inside the calibration margin. For example, with
             // a margin of 0.1 it is 0.8*2593 * 0.8*1953, about 3.24 million.
-            float TotalAreaPixelsNumber = (1 - 2 * calibrationMargin) * 2593 * (1 - 2 * calibrationMargin) * 1953;
+            float TotalAreaPixelsNumber = (1 - 2 * calibrationMargin) * SensorWidth * (1 - 2 * calibrationMargin) * SensorHeight;
             // This is half the absolute cross product of the two diagonals. For a convex
             // quadrilateral that equals its area: corner 1 to corner 2 is one diagonal, corner 0
             // to corner 3 is the other.
@@ -483,9 +483,9 @@ namespace ObdaNor
 
         private void CalibrationForm_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
         {
-            // 27 is the Escape key code. Cancelling restores the cursor, the pen program and the
-            // menu, and resets the state to 0 so that late samples are ignored.
-            if ((byte)e.KeyCode == 27)// if esc key was pressed
+            // Cancelling restores the cursor, the pen program and the menu, and resets the state
+            // to 0 so that late samples are ignored.
+            if (e.KeyCode == Keys.Escape)
             {
                 System.Windows.Forms.Cursor.Show();
 

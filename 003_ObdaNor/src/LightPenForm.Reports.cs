@@ -1463,7 +1463,7 @@ namespace ObdaNor
                             Inputs[0].mi.mouseData = 0;
                             Inputs[0].mi.dwFlags = 0x0004;
                             Inputs[0].mi.time = 0;
-                            Inputs[0].mi.dwExtraInfo = (IntPtr)0;
+                            Inputs[0].mi.dwExtraInfo = IntPtr.Zero;
                             if (MouseorPoint == false && buttonDown == true && cursorControl == true)
                             {
                                 Win32Api.SendInput(1, Inputs, Marshal.SizeOf(Inputs[0]));
@@ -1677,14 +1677,14 @@ namespace ObdaNor
                                 Inputs[0].mi.dy = (int)(tempY1 * 65535 / screenHeight);
                                 Inputs[0].mi.dwFlags = 0x8001;
                                 Inputs[0].mi.time = 0;
-                                Inputs[0].mi.dwExtraInfo = (IntPtr)0;
+                                Inputs[0].mi.dwExtraInfo = IntPtr.Zero;
                                 Inputs[1].type = 0;
                                 Inputs[1].mi.dx = 0;
                                 Inputs[1].mi.dy = 0;
                                 Inputs[1].mi.mouseData = 0;
                                 Inputs[1].mi.dwFlags = 0x0002;
                                 Inputs[1].mi.time = 0;
-                                Inputs[1].mi.dwExtraInfo = (IntPtr)0;
+                                Inputs[1].mi.dwExtraInfo = IntPtr.Zero;
                                 if (MouseorPoint == false)
                                 {
                                     Win32Api.SendInput(2, Inputs, Marshal.SizeOf(Inputs[0]));
@@ -1785,7 +1785,7 @@ namespace ObdaNor
                                 }
                                 Inputs[0].mi.dwFlags = 0x8001;
                                 Inputs[0].mi.time = 0;
-                                Inputs[0].mi.dwExtraInfo = (IntPtr)0;
+                                Inputs[0].mi.dwExtraInfo = IntPtr.Zero;
                                 if (MouseorPoint == false)
                                 {
                                     Win32Api.SendInput(1, Inputs, Marshal.SizeOf(Inputs[0]));
@@ -1926,7 +1926,7 @@ namespace ObdaNor
                         Inputs[0].mi.mouseData = 0;
                         Inputs[0].mi.dwFlags = 0x0004;
                         Inputs[0].mi.time = 0;
-                        Inputs[0].mi.dwExtraInfo = (IntPtr)0;
+                        Inputs[0].mi.dwExtraInfo = IntPtr.Zero;
                         if (MouseorPoint == false)
                              Win32Api.SendInput(1, Inputs, Marshal.SizeOf(Inputs[0]));
                         cursorControl = false;
