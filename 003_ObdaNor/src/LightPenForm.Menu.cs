@@ -234,28 +234,28 @@ namespace ObdaNor
                     // 1920x1080 screen with a margin of 0.1 the top-left target is at (192, 108).
                     calibrationX = (int)(screenWidth * calibrationMargin);
                     calibrationY = (int)(screenHeight * calibrationMargin);
-                    target_Click();
+                    moveTarget();
                     dstX[calibrationState - 1] = calibrationX;
                     dstY[calibrationState - 1] = calibrationY;
                     break;
                 case 2: //right-up corner
                     calibrationX = (float)screenWidth - screenWidth * calibrationMargin;
                     calibrationY = (int)(screenHeight * calibrationMargin);
-                    target_Click();
+                    moveTarget();
                     dstX[calibrationState - 1] = calibrationX;
                     dstY[calibrationState - 1] = calibrationY;
                     break;
                 case 3: //left-bottom corner
                     calibrationX = (int)(screenWidth * calibrationMargin);
                     calibrationY = screenHeight - (int)(screenHeight * calibrationMargin);
-                    target_Click();
+                    moveTarget();
                     dstX[calibrationState - 1] = calibrationX;
                     dstY[calibrationState - 1] = calibrationY;
                     break;
                 case 4: //right-bottom corner
                     calibrationX = screenWidth - (int)(screenWidth * calibrationMargin);
                     calibrationY = screenHeight - (int)(screenHeight * calibrationMargin);
-                    target_Click();
+                    moveTarget();
                     dstX[calibrationState - 1] = calibrationX;
                     dstY[calibrationState - 1] = calibrationY;
                     break;
@@ -292,7 +292,7 @@ namespace ObdaNor
             }
         }
 
-        private void calibrationstate()
+        private void takeCalibrationPoint()
         {
             switch (calibrationState)
             {
@@ -507,7 +507,7 @@ namespace ObdaNor
             }
         }
 
-        private void target_Click()
+        private void moveTarget()
         {
             // Corner 1 is positioned when the form is built, so only states 2 to 4 animate the
             // target.
@@ -572,7 +572,7 @@ namespace ObdaNor
                 previewDialog.Height -= (previewDialog.btn_Exit.Height) * 5;
                 previewDialog.btn_Exit.Dock = DockStyle.Bottom;
             }
-            previewDialog.Msg_Detect.Click += previewform_btn_OK_Click;
+            previewDialog.Msg_Detect.Click += previewform_Msg_Detect_Click;
             previewDialog.FormClosed += new System.Windows.Forms.FormClosedEventHandler(previewDialog_FormClosed);
             previewDialog.btn_Exit.Click += previewform_btn_Exit_Click;
             ModeSwitch(Win32Api.HIDMagicNumber.ProductionTest);
@@ -584,7 +584,7 @@ namespace ObdaNor
             previewDialog.Show();
         }
 
-        private void previewform_btn_OK_Click(object sender, EventArgs e)
+        private void previewform_Msg_Detect_Click(object sender, EventArgs e)
         {
             b_IsPreviewOn = false;
             imagetimer.Enabled = false;
@@ -742,10 +742,10 @@ namespace ObdaNor
         {
             contextMenuStrip1.Update();
             notifyIcon1.ContextMenuStrip.Enabled = false;
-            About_Dlg AbtBx = new About_Dlg();
+            About_Dlg aboutBox = new About_Dlg();
 
-            AbtBx.btn_OK.Click += btn_OK_Click;
-            AbtBx.ShowDialog();
+            aboutBox.btn_OK.Click += btn_OK_Click;
+            aboutBox.ShowDialog();
         }
         private void btn_OK_Click(object sender, System.EventArgs e)
         {

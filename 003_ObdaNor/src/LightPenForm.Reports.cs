@@ -614,7 +614,7 @@ namespace ObdaNor
                         // calibration points.
                         if (IntoCalibration && cursorControl != true)
                         {
-                            calibrationstate();
+                            takeCalibrationPoint();
                         }
                         else if (!IntoCalibration)
                         {
@@ -1251,39 +1251,39 @@ namespace ObdaNor
                     touchDown = false;
                     // The swipe messages go to both companion windows, found by title. A window
                     // that is not running gives a null handle.
-                    IntPtr playpropHandle = Win32Api.FindWindow(null, "LightPenIII");
-                    IntPtr playpropHandleLite = Win32Api.FindWindow(null, "LightPen3_Lite");
+                    IntPtr lightPenHandle = Win32Api.FindWindow(null, "LightPenIII");
+                    IntPtr lightPenLiteHandle = Win32Api.FindWindow(null, "LightPen3_Lite");
 
                     // An edge swipe ends here with no touch-release reports, because no touch-down
                     // was sent for it.
                     if (RightSideFlag && !TopSideFlag && !BottomSideFlag)
                     {
-                        Win32Api.SendMessage(playpropHandleLite, WM_RIGHTSIDE, IntPtr.Zero, IntPtr.Zero);
-                        Win32Api.SendMessage(playpropHandle, WM_RIGHTSIDE, IntPtr.Zero, IntPtr.Zero);
+                        Win32Api.SendMessage(lightPenLiteHandle, WM_RIGHTSIDE, IntPtr.Zero, IntPtr.Zero);
+                        Win32Api.SendMessage(lightPenHandle, WM_RIGHTSIDE, IntPtr.Zero, IntPtr.Zero);
                         RightSideFlag = false;
                         return;
                     }
 
                     if (LeftSideFlag && !TopSideFlag && !BottomSideFlag)
                     {
-                        Win32Api.SendMessage(playpropHandle, WM_LEFTSIDE, IntPtr.Zero, IntPtr.Zero);
-                        Win32Api.SendMessage(playpropHandleLite, WM_LEFTSIDE, IntPtr.Zero, IntPtr.Zero);
+                        Win32Api.SendMessage(lightPenHandle, WM_LEFTSIDE, IntPtr.Zero, IntPtr.Zero);
+                        Win32Api.SendMessage(lightPenLiteHandle, WM_LEFTSIDE, IntPtr.Zero, IntPtr.Zero);
                         LeftSideFlag = false;
                         return;
                     }
 
                     if (TopSideFlag && !RightSideFlag && !LeftSideFlag)
                     {
-                        Win32Api.SendMessage(playpropHandle, WM_TOPSIDE, IntPtr.Zero, IntPtr.Zero);
-                        Win32Api.SendMessage(playpropHandleLite, WM_TOPSIDE, IntPtr.Zero, IntPtr.Zero);
+                        Win32Api.SendMessage(lightPenHandle, WM_TOPSIDE, IntPtr.Zero, IntPtr.Zero);
+                        Win32Api.SendMessage(lightPenLiteHandle, WM_TOPSIDE, IntPtr.Zero, IntPtr.Zero);
                         TopSideFlag = false;
                         return;
                     }
 
                     if (BottomSideFlag && !RightSideFlag && !LeftSideFlag)
                     {
-                        Win32Api.SendMessage(playpropHandle, WM_BOTTOMSIDE, IntPtr.Zero, IntPtr.Zero);
-                        Win32Api.SendMessage(playpropHandleLite, WM_BOTTOMSIDE, IntPtr.Zero, IntPtr.Zero);
+                        Win32Api.SendMessage(lightPenHandle, WM_BOTTOMSIDE, IntPtr.Zero, IntPtr.Zero);
+                        Win32Api.SendMessage(lightPenLiteHandle, WM_BOTTOMSIDE, IntPtr.Zero, IntPtr.Zero);
                         BottomSideFlag = false;
                         return;
                     }
@@ -1386,8 +1386,8 @@ namespace ObdaNor
                     // instead.
                     if (MouseorPoint) //AP
                     {
-                        IntPtr ptrCommDebug = FindWindow(null, "Dual Pen White Board");
-                        SendMessage(ptrCommDebug, WM_AP, IntPtr.Zero, IntPtr.Zero);
+                        IntPtr whiteBoardHandle = FindWindow(null, "Dual Pen White Board");
+                        SendMessage(whiteBoardHandle, WM_AP, IntPtr.Zero, IntPtr.Zero);
                     }
 
                     cursorControl = false;
@@ -1620,7 +1620,7 @@ namespace ObdaNor
                     {
                         if (IntoCalibration && cursorControl != true)
                         {
-                            calibrationstate();
+                            takeCalibrationPoint();
                         }
                         else if (!IntoCalibration)
                         {
@@ -1874,15 +1874,15 @@ namespace ObdaNor
                     {
                         isMousemove = false;
 
-                        IntPtr playpropHandle = FindWindow(null, "LightPenIII");
-                        IntPtr playpropHandleLite = FindWindow(null, "LightPen3_Lite");
+                        IntPtr lightPenHandle = FindWindow(null, "LightPenIII");
+                        IntPtr lightPenLiteHandle = FindWindow(null, "LightPen3_Lite");
 
                         // A swipe started at the edge is reported when the pen lifts, and no
                         // button-up is sent, because no button-down was sent.
                         if (RightSideFlag && !TopSideFlag && !BottomSideFlag)
                         {
-                            SendMessage(playpropHandle, WM_RIGHTSIDE, IntPtr.Zero, IntPtr.Zero);
-                            SendMessage(playpropHandleLite, WM_RIGHTSIDE, IntPtr.Zero, IntPtr.Zero);
+                            SendMessage(lightPenHandle, WM_RIGHTSIDE, IntPtr.Zero, IntPtr.Zero);
+                            SendMessage(lightPenLiteHandle, WM_RIGHTSIDE, IntPtr.Zero, IntPtr.Zero);
                             RightSideFlag = false;
                             buttonDown = false;
                             return;
@@ -1890,8 +1890,8 @@ namespace ObdaNor
 
                         if (LeftSideFlag && !TopSideFlag && !BottomSideFlag)
                         {
-                            SendMessage(playpropHandle, WM_LEFTSIDE, IntPtr.Zero, IntPtr.Zero);
-                            SendMessage(playpropHandleLite, WM_LEFTSIDE, IntPtr.Zero, IntPtr.Zero);
+                            SendMessage(lightPenHandle, WM_LEFTSIDE, IntPtr.Zero, IntPtr.Zero);
+                            SendMessage(lightPenLiteHandle, WM_LEFTSIDE, IntPtr.Zero, IntPtr.Zero);
                             LeftSideFlag = false;
                             buttonDown = false;
                             return;
@@ -1899,8 +1899,8 @@ namespace ObdaNor
 
                         if (TopSideFlag && !RightSideFlag && !LeftSideFlag)
                         {
-                            SendMessage(playpropHandle, WM_TOPSIDE, IntPtr.Zero, IntPtr.Zero);
-                            SendMessage(playpropHandleLite, WM_TOPSIDE, IntPtr.Zero, IntPtr.Zero);
+                            SendMessage(lightPenHandle, WM_TOPSIDE, IntPtr.Zero, IntPtr.Zero);
+                            SendMessage(lightPenLiteHandle, WM_TOPSIDE, IntPtr.Zero, IntPtr.Zero);
                             TopSideFlag = false;
                             buttonDown = false;
                             return;
@@ -1908,8 +1908,8 @@ namespace ObdaNor
 
                         if (BottomSideFlag && !RightSideFlag && !LeftSideFlag)
                         {
-                            SendMessage(playpropHandle, WM_BOTTOMSIDE, IntPtr.Zero, IntPtr.Zero);
-                            SendMessage(playpropHandleLite, WM_BOTTOMSIDE, IntPtr.Zero, IntPtr.Zero);
+                            SendMessage(lightPenHandle, WM_BOTTOMSIDE, IntPtr.Zero, IntPtr.Zero);
+                            SendMessage(lightPenLiteHandle, WM_BOTTOMSIDE, IntPtr.Zero, IntPtr.Zero);
                             BottomSideFlag = false;
                             buttonDown = false;
                             return;
@@ -1937,8 +1937,8 @@ namespace ObdaNor
                     {
                         if (MouseorPoint) //AP
                         {
-                            IntPtr ptrCommDebug = FindWindow(null, "Dual Pen White Board");
-                            SendMessage(ptrCommDebug, WM_AP, IntPtr.Zero, IntPtr.Zero);
+                            IntPtr whiteBoardHandle = FindWindow(null, "Dual Pen White Board");
+                            SendMessage(whiteBoardHandle, WM_AP, IntPtr.Zero, IntPtr.Zero);
                         }
                     }
                 }
