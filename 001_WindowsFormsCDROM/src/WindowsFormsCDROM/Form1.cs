@@ -45,16 +45,11 @@ namespace WindowsFormsCDROM
         /*---------------------------------------------*/
         /* Function：Check SP5-C device Is Enable       */
         /*---------------------------------------------*/
-        private bool SP8DeviceIsEnable()
+        private bool SP5DeviceIsEnable()
         {
             // True only when USBClass.GetUSBDevice finds a device with MyDeviceVID and
             // MyDevicePID.
-            bool result = false;
-            if (!USBClass.GetUSBDevice(MyDeviceVID, MyDevicePID, ref USBDeviceProperties, true))
-                result = false;
-            else
-                result = true;
-            return result;
+            return USBClass.GetUSBDevice(MyDeviceVID, MyDevicePID, ref USBDeviceProperties, true);
         }
 
         /// <summary>
@@ -71,7 +66,7 @@ namespace WindowsFormsCDROM
             {
                 // Must run before the prompt, since detectlanguage starts empty.
                 adjustCulture();
-                if (SP8DeviceIsEnable())
+                if (SP5DeviceIsEnable())
                     button1_Click(null, null);
                 else
                 {                
@@ -87,7 +82,7 @@ namespace WindowsFormsCDROM
                            System.Environment.Exit(System.Environment.ExitCode);
                            Application.Exit();
                        }
-                    } while (!SP8DeviceIsEnable());           
+                    } while (!SP5DeviceIsEnable());           
                     button1_Click(null, null);
                 }
             }
@@ -116,8 +111,8 @@ namespace WindowsFormsCDROM
         private void adjustCulture()
         {
             // Two-letter language prefix, e.g. "zh-TW" gives "zh".
-            string ietmp = System.Globalization.CultureInfo.CurrentCulture.Name.Substring(0, 2);
-            switch (ietmp)
+            string cultureName = System.Globalization.CultureInfo.CurrentCulture.Name.Substring(0, 2);
+            switch (cultureName)
             {
                 case "zh":
                     // Only zh-CN gets Simplified Chinese. Any other zh culture, such as zh-TW or
@@ -159,8 +154,8 @@ namespace WindowsFormsCDROM
                     {
                         string path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
                         string DevconDir = path + @"\SP5-C\";
-                        string folderName = @"devcon.exe";
-                        ProcessStartInfo psi = new ProcessStartInfo(DevconDir + folderName);
+                        string fileName = @"devcon.exe";
+                        ProcessStartInfo psi = new ProcessStartInfo(DevconDir + fileName);
                         psi.Arguments = ("disable *usbstor*sp5*");
                         psi.WindowStyle = ProcessWindowStyle.Hidden;
                         psi.CreateNoWindow = true;
@@ -188,8 +183,8 @@ namespace WindowsFormsCDROM
                     {
                         string path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
                         string DevconDir = path + @"\SP5-C\";
-                        string folderName = @"devcon.exe";
-                        ProcessStartInfo psi = new ProcessStartInfo(DevconDir + folderName);
+                        string fileName = @"devcon.exe";
+                        ProcessStartInfo psi = new ProcessStartInfo(DevconDir + fileName);
                         psi.Arguments = ("enable *usbstor*sp5*");
                         psi.WindowStyle = ProcessWindowStyle.Hidden;
                         psi.CreateNoWindow = true;
@@ -212,8 +207,8 @@ namespace WindowsFormsCDROM
             {
                 string path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
                 string DevconDir = path + @"\SP5-C\";
-                string folderName = @"devcon.exe";
-                ProcessStartInfo psi = new ProcessStartInfo(DevconDir + folderName);
+                string fileName = @"devcon.exe";
+                ProcessStartInfo psi = new ProcessStartInfo(DevconDir + fileName);
                 psi.Arguments = ("disable USB\\VID_1C4D&PID_0206&REV_0008&MI_02"); // SP5-C hard code                
                 psi.WindowStyle = ProcessWindowStyle.Hidden;
                 psi.CreateNoWindow = true;
@@ -231,8 +226,8 @@ namespace WindowsFormsCDROM
 
                 string path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
                 string DevconDir = path + @"\SP5-C\";
-                string folderName = @"devcon.exe";
-                ProcessStartInfo psi = new ProcessStartInfo(DevconDir + folderName);
+                string fileName = @"devcon.exe";
+                ProcessStartInfo psi = new ProcessStartInfo(DevconDir + fileName);
                 psi.Arguments = ("enable USB\\VID_1C4D&PID_0206&REV_0008&MI_02"); // SP5-C hard code
                 psi.WindowStyle = ProcessWindowStyle.Hidden;
                 psi.CreateNoWindow = true;
@@ -279,8 +274,8 @@ namespace WindowsFormsCDROM
                                 errorCode = 9;
                                 path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
                                 string DevconDir = path + @"\SP5-C\";
-                                string folderName = @"devcon.exe";
-                                ProcessStartInfo psi = new ProcessStartInfo(DevconDir + folderName);
+                                string fileName = @"devcon.exe";
+                                ProcessStartInfo psi = new ProcessStartInfo(DevconDir + fileName);
                                 // Only asks devcon for device status, and its output is not
                                 // captured.
                                 psi.Arguments = ("status *");
@@ -309,7 +304,7 @@ namespace WindowsFormsCDROM
 
             // Set when any logical disk already carries the volume name SP5-C, in which case the
             // repair passes are skipped.
-            bool geVolumeName = false;
+            bool hasVolumeName = false;
             /*Check Volumename*/
             ManagementObjectSearcher queryVolume = new ManagementObjectSearcher("SELECT * FROM  Win32_LogicalDisk");
             try
@@ -318,10 +313,10 @@ namespace WindowsFormsCDROM
                 {
                     // Disks without a volume name return null here.
                     if (drive["VolumeName"] != null && drive["VolumeName"].ToString() == "SP5-C")
-                        geVolumeName = true;
+                        hasVolumeName = true;
                 }
 
-                if (!geVolumeName)
+                if (!hasVolumeName)
                 {
                     // Up to 10 passes, sleeping 1 s after every CD drive inspected. Any exception
                     // ends the check and restores the cursor.
@@ -339,8 +334,8 @@ namespace WindowsFormsCDROM
                                     EnableCDROM();
                                     path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
                                     string DevconDir = path + @"\SP5-C\";
-                                    string folderName = @"devcon.exe";
-                                    ProcessStartInfo psi = new ProcessStartInfo(DevconDir + folderName);
+                                    string fileName = @"devcon.exe";
+                                    ProcessStartInfo psi = new ProcessStartInfo(DevconDir + fileName);
                                     psi.Arguments = ("status *");
                                     psi.WindowStyle = ProcessWindowStyle.Hidden;
                                     psi.CreateNoWindow = true;

@@ -16,7 +16,7 @@ namespace WindowsFormsCDROM
             if (args.Length == 0)
                 Application.Run(new Form1());
             else
-                Application.Run(new Form1(args[0].ToString()));
+                Application.Run(new Form1(args[0]));
         }
     }
 }
