@@ -109,17 +109,7 @@ namespace WindowsFormsCDROM
         /// </summary>
         private bool SP8DeviceIsEnable()
         {
-            bool flag;
-            if (!USBClass.GetUSBDevice(MyDeviceVID, MyDevicePID, ref USBDeviceProperties, true))
-            {
-                flag = false; 
-            }
-            else
-            {
-                flag = true;
-            }
-
-            return flag;
+            return USBClass.GetUSBDevice(MyDeviceVID, MyDevicePID, ref USBDeviceProperties, true);
         }
         private void Form1_Load(object sender, EventArgs e)
         {
@@ -163,12 +153,12 @@ namespace WindowsFormsCDROM
         /// </summary>
         public void writeINI(int ErrorCode)
         {
-            string debugFolderPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            string documentsPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             try
             {
-                if (File.Exists(debugFolderPath + @"\SP8-C2" + @"\Log.ini"))
+                if (File.Exists(documentsPath + @"\SP8-C2" + @"\Log.ini"))
                 {
-                    using (TINI ini = new TINI(Path.Combine(debugFolderPath + @"\SP8-C2", "Log.ini")))
+                    using (TINI ini = new TINI(Path.Combine(documentsPath + @"\SP8-C2", "Log.ini")))
                     {
                         ini.setKeyValue("defaults", "Error Code", ErrorCode.ToString());
                     }
@@ -315,8 +305,8 @@ namespace WindowsFormsCDROM
         /// </summary>
         private void button1_Click(object sender, EventArgs e)
         {
-            string debugFolderPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            if (File.Exists(debugFolderPath + @"\SP8-C2" + @"\devcon.exe"))
+            string documentsPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            if (File.Exists(documentsPath + @"\SP8-C2" + @"\devcon.exe"))
             {
                 // The USB interface is enabled first, and the 5-second wait lets its optical drive
                 // appear before WMI is queried.
@@ -341,8 +331,8 @@ namespace WindowsFormsCDROM
                                 writeINI(9);
                                 errorCode = 9;
                                 #region "on My Document"
-                                debugFolderPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-                                String filePath = debugFolderPath + "\\SP8-C2\\";
+                                documentsPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                                String filePath = documentsPath + "\\SP8-C2\\";
                                 String aFileName = "devcon.exe";
                                 ProcessStartInfo pro = new ProcessStartInfo(filePath + aFileName);
                                 pro.Arguments = "status *";
@@ -373,17 +363,17 @@ namespace WindowsFormsCDROM
         }
         public void CheckCDROM()
         {
-            string debugFolderPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            string documentsPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             bool hasdrive = false;
             ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM  Win32_LogicalDisk");
             try
             {
-                foreach (ManagementObject mod in searcher.Get())
+                foreach (ManagementObject disk in searcher.Get())
                 {
 
                     // A volume labelled "SP8-C2" counts as the drive being present, and then
                     // nothing else is done.
-                    if (mod["VolumeName"] != null && mod["VolumeName"].ToString() == "SP8-C2")
+                    if (disk["VolumeName"] != null && disk["VolumeName"].ToString() == "SP8-C2")
                     {
                         hasdrive = true;
                     }
@@ -401,8 +391,8 @@ namespace WindowsFormsCDROM
                                 {
                                     EnableCDROM();
                                     #region "on My Document"
-                                    debugFolderPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-                                    String filePath = debugFolderPath + "\\SP8-C2\\";
+                                    documentsPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                                    String filePath = documentsPath + "\\SP8-C2\\";
                                     String aFileName = "devcon.exe";
                                     ProcessStartInfo pro = new ProcessStartInfo(filePath + aFileName);
                                     pro.Arguments = "status *";
@@ -436,8 +426,8 @@ namespace WindowsFormsCDROM
         /// </summary>
         private void button2_Click(object sender, EventArgs e)
         {
-            string debugFolderPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            if (File.Exists(debugFolderPath + @"\SP8-C2" + @"\devcon.exe"))
+            string documentsPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            if (File.Exists(documentsPath + @"\SP8-C2" + @"\devcon.exe"))
             {
                 DisableCDROM();
                 this.Cursor = Cursors.WaitCursor;
