@@ -374,12 +374,12 @@ namespace ObdaNor
             PreviewForm.SourcePoint2 = new System.Drawing.Point((int)(srcX[2] / 8), (int)(srcY[2] / 8));
             PreviewForm.SourcePoint3 = new System.Drawing.Point((int)(srcX[3] / 8), (int)(srcY[3] / 8));
 
-            int Xchk02, Xchk13, Ychk01, Ychk23;//201806016 get width&height of rectangle area
+            int topWidth, bottomWidth, leftHeight, rightHeight;//201806016 get width&height of rectangle area
 
-            Xchk02 = Math.Abs((PreviewForm.SourcePoint0.X) - (PreviewForm.SourcePoint1.X));
-            Xchk13 = Math.Abs((PreviewForm.SourcePoint2.X) - (PreviewForm.SourcePoint3.X));
-            Ychk01 = Math.Abs((PreviewForm.SourcePoint0.Y) - (PreviewForm.SourcePoint2.Y));
-            Ychk23 = Math.Abs((PreviewForm.SourcePoint1.Y) - (PreviewForm.SourcePoint3.Y));
+            topWidth = Math.Abs((PreviewForm.SourcePoint0.X) - (PreviewForm.SourcePoint1.X));
+            bottomWidth = Math.Abs((PreviewForm.SourcePoint2.X) - (PreviewForm.SourcePoint3.X));
+            leftHeight = Math.Abs((PreviewForm.SourcePoint0.Y) - (PreviewForm.SourcePoint2.Y));
+            rightHeight = Math.Abs((PreviewForm.SourcePoint1.Y) - (PreviewForm.SourcePoint3.Y));
 
 
             // The four branches choose the sign of the 30% padding from how the corners are
@@ -387,10 +387,10 @@ namespace ObdaNor
             // outward from the tracked area.
             if (((PreviewForm.SourcePoint0.Y) <= (PreviewForm.SourcePoint2.Y)) && ((PreviewForm.SourcePoint0.X) <= (PreviewForm.SourcePoint3.X)))//[1]<[2]<[4]<[3]
             {
-                PreviewForm.ReferenceSourcePoint0 = new System.Drawing.Point((int)(srcX[0] / 8) - (int)(Xchk02 * MultiIndex), (int)(srcY[0] / 8) - (int)(Ychk01 * MultiIndex));
-                PreviewForm.ReferenceSourcePoint1 = new System.Drawing.Point((int)(srcX[1] / 8) + (int)(Xchk02 * MultiIndex), (int)(srcY[1] / 8) - (int)(Ychk23 * MultiIndex));
-                PreviewForm.ReferenceSourcePoint2 = new System.Drawing.Point((int)(srcX[2] / 8) - (int)(Xchk13 * MultiIndex), (int)(srcY[2] / 8) + (int)(Ychk01 * MultiIndex));
-                PreviewForm.ReferenceSourcePoint3 = new System.Drawing.Point((int)(srcX[3] / 8) + (int)(Xchk13 * MultiIndex), (int)(srcY[3] / 8) + (int)(Ychk23 * MultiIndex));
+                PreviewForm.ReferenceSourcePoint0 = new System.Drawing.Point((int)(srcX[0] / 8) - (int)(topWidth * MultiIndex), (int)(srcY[0] / 8) - (int)(leftHeight * MultiIndex));
+                PreviewForm.ReferenceSourcePoint1 = new System.Drawing.Point((int)(srcX[1] / 8) + (int)(topWidth * MultiIndex), (int)(srcY[1] / 8) - (int)(rightHeight * MultiIndex));
+                PreviewForm.ReferenceSourcePoint2 = new System.Drawing.Point((int)(srcX[2] / 8) - (int)(bottomWidth * MultiIndex), (int)(srcY[2] / 8) + (int)(leftHeight * MultiIndex));
+                PreviewForm.ReferenceSourcePoint3 = new System.Drawing.Point((int)(srcX[3] / 8) + (int)(bottomWidth * MultiIndex), (int)(srcY[3] / 8) + (int)(rightHeight * MultiIndex));
                 // Chkpts1 holds the same padded corners at full sensor scale, in clockwise order
                 // 0,1,3,2 rather than the 0..3 corner order.
                 Chkpts1[0].X = (int)srcX[0] - (int)(Math.Abs((srcX[0]) - (srcX[1])) * MultiIndex);
@@ -404,10 +404,10 @@ namespace ObdaNor
             }
             else if (((PreviewForm.SourcePoint0.Y) <= (PreviewForm.SourcePoint2.Y)) && ((PreviewForm.SourcePoint0.X) > (PreviewForm.SourcePoint3.X)))//[1]<[2]<[3]<[4]
             {
-                PreviewForm.ReferenceSourcePoint0 = new System.Drawing.Point((int)(srcX[0] / 8) + (int)(Xchk02 * MultiIndex), (int)(srcY[0] / 8) - (int)(Ychk01 * MultiIndex));
-                PreviewForm.ReferenceSourcePoint1 = new System.Drawing.Point((int)(srcX[1] / 8) - (int)(Xchk02 * MultiIndex), (int)(srcY[1] / 8) - (int)(Ychk23 * MultiIndex));
-                PreviewForm.ReferenceSourcePoint2 = new System.Drawing.Point((int)(srcX[2] / 8) + (int)(Xchk13 * MultiIndex), (int)(srcY[2] / 8) + (int)(Ychk01 * MultiIndex));
-                PreviewForm.ReferenceSourcePoint3 = new System.Drawing.Point((int)(srcX[3] / 8) - (int)(Xchk13 * MultiIndex), (int)(srcY[3] / 8) + (int)(Ychk23 * MultiIndex));
+                PreviewForm.ReferenceSourcePoint0 = new System.Drawing.Point((int)(srcX[0] / 8) + (int)(topWidth * MultiIndex), (int)(srcY[0] / 8) - (int)(leftHeight * MultiIndex));
+                PreviewForm.ReferenceSourcePoint1 = new System.Drawing.Point((int)(srcX[1] / 8) - (int)(topWidth * MultiIndex), (int)(srcY[1] / 8) - (int)(rightHeight * MultiIndex));
+                PreviewForm.ReferenceSourcePoint2 = new System.Drawing.Point((int)(srcX[2] / 8) + (int)(bottomWidth * MultiIndex), (int)(srcY[2] / 8) + (int)(leftHeight * MultiIndex));
+                PreviewForm.ReferenceSourcePoint3 = new System.Drawing.Point((int)(srcX[3] / 8) - (int)(bottomWidth * MultiIndex), (int)(srcY[3] / 8) + (int)(rightHeight * MultiIndex));
                 Chkpts1[0].X = (int)srcX[0] + (int)(Math.Abs((srcX[0]) - (srcX[1])) * MultiIndex);
                 Chkpts1[0].Y = (int)srcY[0] - (int)(Math.Abs((srcY[0]) - (srcY[2])) * MultiIndex);
                 Chkpts1[1].X = (int)srcX[1] - (int)(Math.Abs((srcX[0]) - (srcX[1])) * MultiIndex);
@@ -419,10 +419,10 @@ namespace ObdaNor
             }
             else if (((PreviewForm.SourcePoint0.Y) > (PreviewForm.SourcePoint2.Y)) && ((PreviewForm.SourcePoint0.X) <= (PreviewForm.SourcePoint3.X)))//[2]<[1]<[4]<[3]
             {
-                PreviewForm.ReferenceSourcePoint0 = new System.Drawing.Point((int)(srcX[0] / 8) - (int)(Xchk02 * MultiIndex), (int)(srcY[0] / 8) + (int)(Ychk01 * MultiIndex));
-                PreviewForm.ReferenceSourcePoint1 = new System.Drawing.Point((int)(srcX[1] / 8) + (int)(Xchk02 * MultiIndex), (int)(srcY[1] / 8) + (int)(Ychk23 * MultiIndex));
-                PreviewForm.ReferenceSourcePoint2 = new System.Drawing.Point((int)(srcX[2] / 8) - (int)(Xchk13 * MultiIndex), (int)(srcY[2] / 8) - (int)(Ychk01 * MultiIndex));
-                PreviewForm.ReferenceSourcePoint3 = new System.Drawing.Point((int)(srcX[3] / 8) + (int)(Xchk13 * MultiIndex), (int)(srcY[3] / 8) - (int)(Ychk23 * MultiIndex));
+                PreviewForm.ReferenceSourcePoint0 = new System.Drawing.Point((int)(srcX[0] / 8) - (int)(topWidth * MultiIndex), (int)(srcY[0] / 8) + (int)(leftHeight * MultiIndex));
+                PreviewForm.ReferenceSourcePoint1 = new System.Drawing.Point((int)(srcX[1] / 8) + (int)(topWidth * MultiIndex), (int)(srcY[1] / 8) + (int)(rightHeight * MultiIndex));
+                PreviewForm.ReferenceSourcePoint2 = new System.Drawing.Point((int)(srcX[2] / 8) - (int)(bottomWidth * MultiIndex), (int)(srcY[2] / 8) - (int)(leftHeight * MultiIndex));
+                PreviewForm.ReferenceSourcePoint3 = new System.Drawing.Point((int)(srcX[3] / 8) + (int)(bottomWidth * MultiIndex), (int)(srcY[3] / 8) - (int)(rightHeight * MultiIndex));
                 Chkpts1[0].X = (int)srcX[0] - (int)(Math.Abs((srcX[0]) - (srcX[1])) * MultiIndex);
                 Chkpts1[0].Y = (int)srcY[0] + (int)(Math.Abs((srcY[0]) - (srcY[2])) * MultiIndex);
                 Chkpts1[1].X = (int)srcX[1] + (int)(Math.Abs((srcX[0]) - (srcX[1])) * MultiIndex);
@@ -434,10 +434,10 @@ namespace ObdaNor
             }
             else if (((PreviewForm.SourcePoint0.Y) > (PreviewForm.SourcePoint2.Y)) && ((PreviewForm.SourcePoint0.X) > (PreviewForm.SourcePoint3.X)))//[2]<[1]<[3]<[4]
             {
-                PreviewForm.ReferenceSourcePoint0 = new System.Drawing.Point((int)(srcX[0] / 8) + (int)(Xchk02 * MultiIndex), (int)(srcY[0] / 8) + (int)(Ychk01 * MultiIndex));
-                PreviewForm.ReferenceSourcePoint1 = new System.Drawing.Point((int)(srcX[1] / 8) - (int)(Xchk02 * MultiIndex), (int)(srcY[1] / 8) + (int)(Ychk23 * MultiIndex));
-                PreviewForm.ReferenceSourcePoint2 = new System.Drawing.Point((int)(srcX[2] / 8) + (int)(Xchk13 * MultiIndex), (int)(srcY[2] / 8) - (int)(Ychk01 * MultiIndex));
-                PreviewForm.ReferenceSourcePoint3 = new System.Drawing.Point((int)(srcX[3] / 8) - (int)(Xchk13 * MultiIndex), (int)(srcY[3] / 8) - (int)(Ychk23 * MultiIndex));
+                PreviewForm.ReferenceSourcePoint0 = new System.Drawing.Point((int)(srcX[0] / 8) + (int)(topWidth * MultiIndex), (int)(srcY[0] / 8) + (int)(leftHeight * MultiIndex));
+                PreviewForm.ReferenceSourcePoint1 = new System.Drawing.Point((int)(srcX[1] / 8) - (int)(topWidth * MultiIndex), (int)(srcY[1] / 8) + (int)(rightHeight * MultiIndex));
+                PreviewForm.ReferenceSourcePoint2 = new System.Drawing.Point((int)(srcX[2] / 8) + (int)(bottomWidth * MultiIndex), (int)(srcY[2] / 8) - (int)(leftHeight * MultiIndex));
+                PreviewForm.ReferenceSourcePoint3 = new System.Drawing.Point((int)(srcX[3] / 8) - (int)(bottomWidth * MultiIndex), (int)(srcY[3] / 8) - (int)(rightHeight * MultiIndex));
                 Chkpts1[0].X = (int)srcX[0] + (int)(Math.Abs((srcX[0]) - (srcX[1])) * MultiIndex);
                 Chkpts1[0].Y = (int)srcY[0] + (int)(Math.Abs((srcY[0]) - (srcY[2])) * MultiIndex);
                 Chkpts1[1].X = (int)srcX[1] - (int)(Math.Abs((srcX[0]) - (srcX[1])) * MultiIndex);
