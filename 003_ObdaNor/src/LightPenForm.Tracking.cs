@@ -622,11 +622,9 @@ namespace ObdaNor
         /// </summary>
         public void SendLightThreePoint(Point Newpoint, Point Newpoint2, Point Newpoint3)
         {
-            string text = "";
-            text = "3," + Newpoint.X + "," + Newpoint.Y + "," + Newpoint2.X + "," + Newpoint2.Y + "," + Newpoint3.X + "," + Newpoint3.Y;
+            string text = "3," + Newpoint.X + "," + Newpoint.Y + "," + Newpoint2.X + "," + Newpoint2.Y + "," + Newpoint3.X + "," + Newpoint3.Y;
             IntPtr hglobal = Marshal.StringToHGlobalAnsi(text);
-            IntPtr hWnd = IntPtr.Zero;
-            hWnd = FindWindow(null, "Dual Pen White Board");
+            IntPtr hWnd = FindWindow(null, "Dual Pen White Board");
             COPYDATASTRUCT lParam = default(COPYDATASTRUCT);
             lParam.dwData = IntPtr.Zero;
             // The text holds only digits, commas and minus signs, so its character count equals
@@ -644,11 +642,9 @@ namespace ObdaNor
         /// </summary>
         public void SendLightFourPoint(Point Newpoint, Point Newpoint2, Point Newpoint3, Point Newpoint4)
         {
-            string text = "";
-            text = "4," + Newpoint.X + "," + Newpoint.Y + "," + Newpoint2.X + "," + Newpoint2.Y + "," + Newpoint3.X + "," + Newpoint3.Y + "," + Newpoint4.X + "," + Newpoint4.Y;
+            string text = "4," + Newpoint.X + "," + Newpoint.Y + "," + Newpoint2.X + "," + Newpoint2.Y + "," + Newpoint3.X + "," + Newpoint3.Y + "," + Newpoint4.X + "," + Newpoint4.Y;
             IntPtr hglobal = Marshal.StringToHGlobalAnsi(text);
-            IntPtr hWnd = IntPtr.Zero;
-            hWnd = FindWindow(null, "Dual Pen White Board");
+            IntPtr hWnd = FindWindow(null, "Dual Pen White Board");
             COPYDATASTRUCT lParam = default(COPYDATASTRUCT);
             lParam.dwData = IntPtr.Zero;
             lParam.cbData = text.Length;
@@ -662,11 +658,9 @@ namespace ObdaNor
         /// </summary>
         public void SendLightFivePoint(Point Newpoint, Point Newpoint2, Point Newpoint3, Point Newpoint4, Point Newpoint5)
         {
-            string text = "";
-            text = "5," + Newpoint.X + "," + Newpoint.Y + "," + Newpoint2.X + "," + Newpoint2.Y + "," + Newpoint3.X + "," + Newpoint3.Y + "," + Newpoint4.X + "," + Newpoint4.Y + "," + Newpoint5.X + "," + Newpoint5.Y;
+            string text = "5," + Newpoint.X + "," + Newpoint.Y + "," + Newpoint2.X + "," + Newpoint2.Y + "," + Newpoint3.X + "," + Newpoint3.Y + "," + Newpoint4.X + "," + Newpoint4.Y + "," + Newpoint5.X + "," + Newpoint5.Y;
             IntPtr hglobal = Marshal.StringToHGlobalAnsi(text);
-            IntPtr hWnd = IntPtr.Zero;
-            hWnd = FindWindow(null, "Dual Pen White Board");
+            IntPtr hWnd = FindWindow(null, "Dual Pen White Board");
             COPYDATASTRUCT lParam = default(COPYDATASTRUCT);
             lParam.dwData = IntPtr.Zero;
             lParam.cbData = text.Length;
